@@ -1,0 +1,4 @@
+namespace TestStepLib
+{
+    public enum ComboType { Alpha, Numeric };
+}

@@ -1,0 +1,99 @@
+using System;
+using TallalorAppUtilClass;
+
+namespace TestStepLib.Steps
+{
+	public class RepeatDelayedMeas : TestStep
+    {
+        public int RepCount;
+        public double DelayStart;
+        public double DelayIncrement;
+        public String SearchMeasString;
+        public String BaseVariable;
+        public string AssignmentString = "current,min,max,mean,std,count";
+        public int StatIndex;
+
+        override public bool ImplementPerformStep()
+        // overrides TestStep
+        {
+            bool bSuccess = false;
+            double temp;
+            
+            int count =0;
+            double max = double.MinValue, min = double.MaxValue;
+            double sum = 0;
+            try
+            {
+                TallalorAppUtilClass.Sicl IO = IOManager.I.GetConnection();
+                FireStatusChanged("Performing automated step (Sending Data)...", "", mStatusInfo);
+
+                IO.Output(":TIMEBASE:WINDOW:DELAY " + DelayStart);
+
+                for (int i = 0; i < RepCount; i++)
+                {
+                    double percent = i*1.0/RepCount;
+                    PercentComplete = percent;
+                    CheckForCancel();
+
+                    IO.Output(":MEAS:STATISTICS ON");
+
+                    String buffer = IO.Query(":MEAS:Results?");
+
+                    String dSearchMeasString = Eval.SubstituteVars(SearchMeasString);
+
+                    int startIndex = buffer.IndexOf(dSearchMeasString);
+                    int titleIndex = -1;
+
+
+                    if (startIndex != -1)
+                    {
+                        titleIndex = buffer.IndexOf(",", startIndex);
+                    }
+
+                    if (startIndex == -1 || titleIndex == -1)
+                        throw new Exception("Cannot retrieve measurement statistics for " + dSearchMeasString);
+
+                    int endIndex = buffer.IndexOf("\n", startIndex);
+                    String valueResults = "";
+
+                    if (endIndex > titleIndex)
+                    {
+                         valueResults = buffer.Substring(titleIndex + 1, (endIndex - titleIndex - 1));
+                    }
+                    String[] buffer2 = valueResults.Split(',');
+
+                    temp = double.Parse(buffer2[StatIndex]);
+
+                    if (temp > max)
+                    {
+                        max = temp;
+                    }
+                    if (temp < min)
+                    {
+                        min = temp;
+                    
+                    }
+                    count++;
+                    sum += temp;
+                    IO.Query(":TIMEBASE:WINDOW:DELAY " + (DelayStart + DelayIncrement * i) + ";*OPC?");
+                }
+                     Eval.SetVar(BaseVariable+"_max", (double)max);
+                     Eval.SetVar(BaseVariable+"_min", (double)min);
+                     Eval.SetVar(BaseVariable+"_count", (double)count);
+                     Eval.SetVar(BaseVariable+"_sum", (double)sum);
+                     Eval.SetVar(BaseVariable+"_mean", (double)sum/(double)count);
+
+                bSuccess = true;
+            }
+            catch (Exception e)
+            {
+                AppDebug.DoException(e, "Error (DoScopeQuery) Sending Command to Scope.");
+            }
+
+               
+
+            return bSuccess;
+        }
+
+    }
+}
