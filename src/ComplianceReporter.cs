@@ -10,7 +10,6 @@ using System.Drawing.Imaging;
 using System.Xml.Xsl;
 using System.Text;
 using System.Runtime.CompilerServices;
-using Agilent.Infiniium.AppFW.Basics;
 using AgtAppUtilClass;
 using TestStepLib.Steps;
 using System.Threading;

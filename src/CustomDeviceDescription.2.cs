@@ -22,7 +22,7 @@ namespace TestStepLib
 	///           exceed 500pixels.  
 	/// </summary>
 	
-	public class CustomDeviceDescription : TestStepLib.CustomAppControl
+	public partial class CustomDeviceDescription : TestStepLib.CustomAppControl
 	{
 		private const int			MAX_ERRORS = 5;
 		

@@ -7,11 +7,8 @@ namespace TestStepLib
     /// add it's own custom device descriptors.
     /// </summary>
     [System.Xml.Serialization.XmlInclude(typeof(StandardDeviceDescription))]
-    public abstract class CustomDeviceDescription : System.Object
+    public abstract partial class CustomDeviceDescription
     {
-        public CustomDeviceDescription()
-        {
-        }
     }
 
     /// <summary>

@@ -3,8 +3,7 @@ using System.Windows.Forms;
 using System.ComponentModel;
 using System.Drawing;
 using System.Text.RegularExpressions;
-using TallalorAppUtilClass;
-using Agilent.Infiniium.AppFW.Basics;
+using AgtAppUtilClass;
 using System.Xml.Serialization;
 
 namespace TestStepLib
@@ -334,7 +333,7 @@ namespace TestStepLib
             {
                 e.Cancel = true;
                 GetCombo().Select(0, GetCombo().Text.Length);
-                TallalorAppUtilClass.Utils.Beep(0x1f4, 500);
+                AgtAppUtilClass.Utils.Beep(0x1f4, 500);
                 mErrorProvider.SetError(GetCombo(), ex.Message);
                 mComboTextChanged = false;
             }

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using Agilent.Infiniium.AppFW.Remote;
 using Agilent.Infiniium.AppFW.Remote.Exceptions;
 using AgtAppUtilClass;
-using Test;
+using static TestStepLib.Test;
 
 namespace TestStepLib
 {

@@ -6,13 +6,18 @@ using System.Windows.Forms; // for SystemInformation
 using Microsoft.Win32;
 using AgtAppUtilClass;
 using Agilent.Infiniium.AppFW.Remote;
-using Agilent.Infiniium.AppFW.Basics;
 
 namespace TestStepLib
 {
 	#region Settings class
 	public class Settings
 	{
+        public class Setting
+        {
+            public string Name;
+            public string Value;
+        }
+
 		#region Constants and settings table
         public const string REPORT_FILES_DIR = "report_files";
         public const string TEST_CONFIG_DIR_SETTING = "TestConfigDir";

@@ -4,8 +4,7 @@ using System.Collections;
 using System.ComponentModel;
 using System.IO;
 
-using TallalorAppUtilClass;
-using Agilent.Infiniium.AppFW.Basics;
+using AgtAppUtilClass;
 
 namespace TestStepLib.Objects
 {

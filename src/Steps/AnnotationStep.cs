@@ -13,7 +13,7 @@ namespace TestStepLib.Steps
     /// be altered.  Only Command or Query should be specified, as neither @ReportCommand
     /// nor @ReportQuery will be used.
     /// </summary>
-	public class AnnotationStep : TestLib.TestStep
+	public class AnnotationStep : TestStep
 	{
         [XmlElement("Num")]
         public string mNum = "1";

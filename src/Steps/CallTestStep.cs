@@ -3,13 +3,12 @@ using System.Xml.Serialization;
 using System.Drawing.Design;
 using System.Drawing.Drawing2D;
 
-using TestStepLib.Plugins;
 
 
 
 namespace TestStepLib.Steps
 {
-    public class CallTestStep : TestLib.TestStep
+    public class CallTestStep : TestStep
 	{	
         public CallTestStep()
         {

@@ -15,7 +15,7 @@ namespace TestStepLib.Steps
     /// attempt to parse out the scope responses.  In the case of IDN? or NVRAM string? it can be useful
     /// to place a subsequent conditional step to parse the result, but this is currently not supported
     /// </summary>
-    public class CommandStep : TestLib.TestStep
+    public class CommandStep : TestStep
     {
         [XmlAttribute("ignoreerror")]
         public bool IgnoreError;

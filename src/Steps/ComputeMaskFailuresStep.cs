@@ -1,11 +1,7 @@
 using System;
-using Symbol;
 
 using TestStepLib;
-using InfiniiumScopeLib;
 using TestStepLib.TestPlan;
-using TestStepLib.Gui;
-using TestStepLib.Gui.TestProgress;
 using TestStepLib.Steps;
 namespace TestStepLib.Steps
 {

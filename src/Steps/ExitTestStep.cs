@@ -1,8 +1,7 @@
 using System;
 using System.Windows.Forms;
-using SymMathLib;
 using System.Xml.Serialization;
-using TallalorAppUtilClass;
+using AgtAppUtilClass;
 
 namespace TestStepLib.Steps
 {

@@ -13,7 +13,7 @@ namespace TestStepLib.Steps
     /// forever, or until a failure occurs.  Useful for long-running mask tests.  Mask
     /// Test must be enabled and a valid mask file already loaded and aligned.
     /// </summary>
-	public class MaskRunUntilStep : TestLib.TestStep
+	public class MaskRunUntilStep : TestStep
 	{
 
         public enum StopOnFailureType

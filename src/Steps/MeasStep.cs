@@ -1,7 +1,7 @@
 using System;
 using System.Text.RegularExpressions;
 using System.Threading;
-using TallalorAppUtilClass;
+using AgtAppUtilClass;
 
 namespace TestStepLib.Steps
 {

@@ -2,7 +2,7 @@ using System;
 using System.Windows.Forms;
 using AgtAppUtilClass;
 using Agilent.Infiniium.AppFW.Remote;
-using Test;
+using static TestStepLib.Test;
 
 namespace TestStepLib.Steps
 {

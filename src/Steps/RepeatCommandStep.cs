@@ -1,7 +1,7 @@
 using System;
 using System.Threading;
 using System.Xml.Serialization;
-using TallalorAppUtilClass;
+using AgtAppUtilClass;
 
 namespace TestStepLib.Steps
 {

@@ -1,5 +1,5 @@
 using System;
-using TallalorAppUtilClass;
+using AgtAppUtilClass;
 
 namespace TestStepLib.Steps
 {
@@ -24,7 +24,7 @@ namespace TestStepLib.Steps
             double sum = 0;
             try
             {
-                TallalorAppUtilClass.Sicl IO = IOManager.I.GetConnection();
+                AgtAppUtilClass.Sicl IO = IOManager.I.GetConnection();
                 FireStatusChanged("Performing automated step (Sending Data)...", "", mStatusInfo);
 
                 IO.Output(":TIMEBASE:WINDOW:DELAY " + DelayStart);

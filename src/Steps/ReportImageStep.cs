@@ -1,4 +1,3 @@
-using Agilent.Infiniium.AppFW.Basics;
 using System;
 
 namespace TestStepLib.Steps

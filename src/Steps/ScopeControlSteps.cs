@@ -1,7 +1,6 @@
 using System;
 using System.Xml.Serialization;
 using Agilent.Infiniium.AppFW.Remote;
-using Agilent.Infiniium.AppFW.Basics;
 
 using AgtAppUtilClass;
 

@@ -14,7 +14,7 @@ namespace TestStepLib.Steps
     /// A SetConfig step is used to set or change a persistent eval Variable.
     /// Open and Close tags combine to be an Assignment operation.
     /// </summary>
-    public class SetConfigStep : TestLib.TestStep 
+    public class SetConfigStep : TestStep 
     {
         Regex reAssignment = new Regex(@"^\s*([0-9A-Za-z_]+)\s*=\s*(.*)$", RegexOptions.Compiled);
 

@@ -13,7 +13,7 @@ namespace TestStepLib.Steps
     /// results.  The return value from the scope is reported to the Test Report, in the @ReportExpected
     /// field.
     /// </summary>
-    public class SetMemDepthStep : TestLib.TestStep
+    public class SetMemDepthStep : TestStep
 	{
         [XmlAttribute("report_error")]
         public bool report_error = true;
@@ -68,7 +68,7 @@ namespace TestStepLib.Steps
 
                         if (result == DialogResult.Cancel)
                         {
-                            throw new TestLib.Test.UserCancelledTestException( this.Test, "All remaining tests have been cancelled");
+                            throw new Test.UserCancelledTestException( this.Test, "All remaining tests have been cancelled");
                         }
 
                         if (report_error)

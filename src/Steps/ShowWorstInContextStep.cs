@@ -1,7 +1,6 @@
 using System;
 using System.Windows.Forms;
 
-using Agilent.Infiniium.AppFW.Basics;
 using AgtAppUtilClass;
 
 namespace TestStepLib.Steps

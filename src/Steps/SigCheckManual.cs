@@ -1,4 +1,4 @@
-using TallalorAppUtilClass;
+using AgtAppUtilClass;
 
 namespace TestStepLib.Steps
 {public class SigCheckManual: CheckSignalStep

@@ -2,13 +2,10 @@ using System;
 using System.Xml.Serialization;
 using System.Windows.Forms;
 using AgtAppUtilClass;
-using Agilent.Infiniium.AppFW.Basics;
-using DataIO;
 using Agilent.Infiniium.AppFW.Remote.Exceptions;
 using TestStepLib;
 using System.Drawing;
 using System.IO;
-using ScopeFfile;
 using TestStepLib.TestPlan;
 
 namespace TestStepLib.Steps

@@ -1,5 +1,5 @@
 using System.Collections;
-using TallalorAppUtilClass;
+using AgtAppUtilClass;
 
 namespace TestStepLib.Steps
 {

@@ -1,0 +1,9 @@
+using System;
+
+namespace TestStepLib
+{
+   public class DataFormatConverter
+   {
+      public enum eDataFormat { LegacyVersionNoTrials, LegacyVersionMultiTrials }
+   }
+}

@@ -1,0 +1,9 @@
+using System;
+
+namespace TestStepLib
+{
+   public interface IResultNotifySink
+   {
+      void ResultAdded(ReportedTest test);
+   }
+}

@@ -1,0 +1,8 @@
+using System;
+
+namespace TestStepLib.Objects
+{
+   public interface IPersistableControl
+   {
+   }
+}

@@ -1,0 +1,8 @@
+using System;
+
+namespace TestStepLib.Objects
+{
+   public class PersistentCheckBox : System.Windows.Forms.CheckBox
+   {
+   }
+}

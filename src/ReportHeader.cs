@@ -1,0 +1,14 @@
+using System;
+
+namespace TestStepLib
+{
+   public class ReportHeader
+   {
+      public class ReportHeaderGroup
+      {
+      }
+      public class ReportHeaderItem
+      {
+      }
+   }
+}

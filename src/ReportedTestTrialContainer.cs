@@ -1,0 +1,9 @@
+using System;
+
+namespace TestStepLib
+{
+   public class ReportedTestTrialContainer
+   {
+      public enum ResultSortingScheme { WorstFirst, ChronologicalOrder }
+   }
+}

@@ -1,0 +1,11 @@
+using System;
+
+namespace TestStepLib
+{
+   public class SiclDevices
+   {
+   }
+   public class SiclDevice
+   {
+   }
+}

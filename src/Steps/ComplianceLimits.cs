@@ -1,0 +1,8 @@
+using System;
+
+namespace TestStepLib.Steps
+{
+   public class ComplianceLimits
+   {
+   }
+}

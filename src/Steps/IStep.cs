@@ -1,0 +1,11 @@
+using System;
+
+namespace TestStepLib.Steps
+{
+   public interface IStep
+   {
+   }
+   public interface IStepReportable
+   {
+   }
+}

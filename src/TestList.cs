@@ -1,0 +1,8 @@
+using System;
+
+namespace TestStepLib
+{
+   public class TestList
+   {
+   }
+}

@@ -1,0 +1,8 @@
+using System;
+
+namespace TestStepLib.TestPlan
+{
+   public class Permutation
+   {
+   }
+}

@@ -1,0 +1,9 @@
+using System;
+
+namespace TestStepLib
+{
+   public delegate void ValidatingControlEventHandler(object sender, ValidatingControlEventArgs e);
+   public class ValidatingControlEventArgs
+   {
+   }
+}

@@ -1,0 +1,9 @@
+using System;
+
+namespace AgtAppUtilClass
+{
+   public class Sicl
+   {
+      public delegate void ErrorCallback(int err, string msg);
+   }
+}

@@ -1,0 +1,8 @@
+using System;
+
+namespace AgtAppUtilClass
+{
+   public static class Utils
+   {
+   }
+}
