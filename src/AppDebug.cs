@@ -91,6 +91,8 @@ namespace TestStepLib
 
 		public static void Trace(string str)
 		{
+			if (mDebugOutputWindow != null)
+				mDebugOutputWindow.AddText(str);
 		}
 
 		public static void SetDebug(bool debug)

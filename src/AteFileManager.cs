@@ -105,7 +105,7 @@ namespace TestStepLib
             PrepareForSerialization();
 
 			// do the save
-			TextWriter textWriter = new StreamWriter(dir + "\\" + PERSISTENCE_FILENAME);
+			TextWriter textWriter = new StreamWriter(Path.Combine(dir, PERSISTENCE_FILENAME));
 			try
 			{
 				XmlSerializer xmlSerializer = new XmlSerializer(typeof(AteFileManager));
@@ -471,7 +471,7 @@ namespace TestStepLib
 				reader.Close();
 
                 StreamWriter writer = new StreamWriter(reportFile);
-                writer.Write(contents.Replace(FORMAT0_FILE_PREFIX, "report_files\\"));
+                writer.Write(contents.Replace(FORMAT0_FILE_PREFIX, "report_files" + Path.DirectorySeparatorChar));
                 writer.Close();
 
                 return true;

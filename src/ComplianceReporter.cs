@@ -122,7 +122,7 @@ namespace TestStepLib
 
       public void CopyDistribFiles(string dir)
       {
-         DirectoryInfo distribDir = new DirectoryInfo(Settings.GetInstance().GetTestConfigDir() + "\\reportdistrib");
+         DirectoryInfo distribDir = new DirectoryInfo(Path.Combine(Settings.GetInstance().GetTestConfigDir(), "reportdistrib"));
 
          Directory.CreateDirectory(dir);
          FileInfo[] files = distribDir.GetFiles("*.*");
@@ -130,14 +130,14 @@ namespace TestStepLib
          {
             if (!Directory.Exists(fi.DirectoryName)) Directory.CreateDirectory(fi.DirectoryName);
 
-            string dest = dir + @"\" + fi.Name;
+            string dest = Path.Combine(dir, fi.Name);
             if (File.Exists(dest))
             {
                // Clear Read Only Attribute since we want to write over this file
                File.SetAttributes(dest, File.GetAttributes(fi.FullName) & ~FileAttributes.ReadOnly);
             }
 
-            File.Copy(fi.DirectoryName + @"\" + fi.Name, dir + @"\" + fi.Name, true);
+            File.Copy(Path.Combine(fi.DirectoryName, fi.Name), Path.Combine(dir, fi.Name), true);
          }
       }
 
@@ -246,7 +246,7 @@ namespace TestStepLib
 
             // Serialize the result data and scope image data
             XmlSerializer xmlSerializer = new XmlSerializer(typeof(ComplianceReporter));
-            writer.WriteLine("<?xml:stylesheet type=\"text/xsl\" href=\"report_files\\report.xsl\" ?>");
+            writer.WriteLine("<?xml:stylesheet type=\"text/xsl\" href=\"report_files/report.xsl\" ?>");
             xmlSerializer.Serialize(reportStream, this);
 
             // Rewind the memory stream so it can be read from the start
@@ -613,7 +613,7 @@ namespace TestStepLib
          if (AteFileManager.Instance.GeneratedFileSaveStatus.WillBeDiscarded)
             return;
 
-         string DataDir = Settings.GetInstance().ReportDir + "\\";
+         string DataDir = Settings.GetInstance().ReportDir + Path.DirectorySeparatorChar;
          string FilesDir = "report_files";
          string fulldir = DataDir + FilesDir;
 
@@ -635,7 +635,7 @@ namespace TestStepLib
          }
 
          if (FilesDir != "")
-            FilesDir += "\\";
+            FilesDir += Path.DirectorySeparatorChar;
 
 
          string imageName = test.Header.Name + "_" + id + ".png";
@@ -1053,7 +1053,7 @@ namespace TestStepLib
          if (Enable)
          {
             if (mResultChanged != null)
-               mResultAdded(null, new ResultEventArgs(null, null));
+               mResultChanged(null, new ResultEventArgs(null, null));
          }
       }
 

@@ -308,7 +308,7 @@ namespace TestStepLib
 		{
             string dir = ConnectivityHelpDir; 
             if (dir == null) return null;
-            return dir + "\\"+"Globals.js";
+            return Path.Combine(dir, "Globals.js");
 		}
 
 		private void mUpdateDynamicVariables()

@@ -562,7 +562,7 @@ namespace TestStepLib.Steps
        }
        string DecoratedImageFile = makeReportPathFileName
            ? AteFileManager.Instance.MakeDecoratedPathFileName(this.Test, System.IO.Path.GetFileName(ImageFile))
-           : Settings.GetInstance().ReportFilesDir + "\\" + System.IO.Path.GetFileName(ImageFile);
+           : Path.Combine(Settings.GetInstance().ReportFilesDir, System.IO.Path.GetFileName(ImageFile));
        if (tempFileName != DecoratedImageFile)
        {
            if (File.Exists(DecoratedImageFile))

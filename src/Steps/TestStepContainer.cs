@@ -58,7 +58,7 @@ namespace TestStepLib.Steps
                 t = mActiveStepList.GetLastSubstep();               
             else
                 t = this;
-            mGettingLastSubStep = true;
+            mGettingLastSubStep = false;
             return t;
         }
 
