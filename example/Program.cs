@@ -42,7 +42,7 @@ namespace TestStepLib.Example
          settings.MarginHighlightingEnabled = true;
          settings.MarginWarningLevel = 10;
          settings.MarginCriticalLevel = 0;
-         Directory.CreateDirectory(settings.ReportDir);
+         Directory.CreateDirectory(settings.ReportFilesDir);
 
          CustomTypes.LoadSatelliteAssemblies();
          Evaluator evaluator = new Evaluator();

@@ -88,7 +88,7 @@ namespace TestStepLib
 					return false;
 				for(int i = 0; i < left.Terms.Length; ++i)
 				{
-					if(left.Terms[i] != right.Terms[i])
+					if(!left.Terms[i].Equals(right.Terms[i]))
 						return false;
 				}
 				return true;

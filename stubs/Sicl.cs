@@ -1,8 +1,10 @@
 // Stand-in for the vendor's instrument I/O library (AgtAppUtilClass.Sicl) together with the
 // oscilloscope behind it. The address names a responses file: one "QUERY<TAB>ANSWER" a line; an
-// answer "@file" is that file (relative to the responses file's folder). A command ":HEAD:ER value"
-// is remembered and answers ":HEAD:ER?". Headers match in any case, long or short form. "*OPC?"
-// answers 1 and ":SYST:ERR?" 0 (reading an error clears it); any other query times out.
+// answer "@file" is that file (relative to the responses file's folder); a query on several lines
+// gets those answers in turn, the last one staying. A command ":HEAD:ER value" is remembered and
+// answers ":HEAD:ER?"; a line "COMMAND<TAB>VALUE" gives the value the scope takes for that command
+// instead. Headers match in any case, long or short form. "*OPC?" answers 1 and ":SYST:ERR?" 0
+// (reading an error clears it); any other query times out.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -35,7 +37,7 @@ namespace AgtAppUtilClass
       private const string kErrHeader = ":SYST:ERR";
       private const int kHistoryLength = 20;
 
-      private readonly Dictionary<string, string> mResponses = new Dictionary<string, string>();
+      private readonly Dictionary<string, List<string>> mResponses = new Dictionary<string, List<string>>();
       private readonly Dictionary<string, string> mValues = new Dictionary<string, string>();
       private readonly List<string> mHistory = new List<string>();
       private readonly string mResponsesDir = "";
@@ -57,8 +59,12 @@ namespace AgtAppUtilClass
          foreach (string line in File.ReadAllLines(address))
          {
             int tab = line.IndexOf('\t');
-            if (tab > 0)
-               mResponses[mKey(line.Substring(0, tab))] = line.Substring(tab + 1);
+            if (tab <= 0)
+               continue;
+            string key = mKey(line.Substring(0, tab));
+            if (!mResponses.ContainsKey(key))
+               mResponses[key] = new List<string>();
+            mResponses[key].Add(line.Substring(tab + 1));
          }
       }
 
@@ -95,6 +101,8 @@ namespace AgtAppUtilClass
             }
             else if (header == "*CLS")
                mValues[kErrHeader] = "0";
+            else if (args.Length > 0 && mResponses.ContainsKey(mKey(header + " " + args)))
+               mValues[header] = mNextResponse(mKey(header + " " + args));
             else if (args.Length > 0)
                mValues[header] = args.ToUpper() == "ON" ? "1" : args.ToUpper() == "OFF" ? "0" : args;
          }
@@ -205,15 +213,25 @@ namespace AgtAppUtilClass
          if (args.Length == 0 && mValues.ContainsKey(key))
             answer = mValues[key];
          else if (mResponses.ContainsKey(mKey(header + " " + args)))
-            answer = mResponses[mKey(header + " " + args)];
+            answer = mNextResponse(mKey(header + " " + args));
          else if (mResponses.ContainsKey(header))
-            answer = mResponses[header];
+            answer = mNextResponse(header);
          else if (header == "*OPC?")
             answer = "1";
          else if (key == kErrHeader)
             answer = "0";
          if (key == kErrHeader)
             mValues[kErrHeader] = "0";   // reading the error takes it off the queue
+         return answer;
+      }
+
+      // The next of the responses under key: each in turn, the last one staying.
+      private string mNextResponse(string key)
+      {
+         List<string> answers = mResponses[key];
+         string answer = answers[0];
+         if (answers.Count > 1)
+            answers.RemoveAt(0);
          return answer;
       }
 

@@ -62,6 +62,7 @@ namespace TestStepLib.Steps
                         d = io.QueryDouble(query);
                         attempts++;
                     }
+                    response = d.ToString("R");
                 }
 
                 AppDebug.Trace(", Assigning " + variable + "= " + query + " (" + double.Parse(response) + ")");
