@@ -24,7 +24,19 @@ namespace TestStepLib
         {
             mEvaluator = Evaluator;
             mBrowser = Browser;
+            mBrowser.Navigated += mOnNavigated;
             mClearHistory();
+        }
+
+        // a page reached from within the browser (a link) becomes the newest history entry
+        private void mOnNavigated(object sender, WebBrowserNavigatedEventArgs e)
+        {
+            if (!mInternalNavigate)
+            {
+                mClearFutureHistory();
+                AddHistory(e.Url.ToString());
+            }
+            mInternalNavigate = false;
         }
 
         private void mClearFutureHistory()
