@@ -527,7 +527,7 @@ namespace TestStepLib
                     if (inTestID)
                         testID = int.Parse(reader.Value);
                     if (inSerializedFileNames)
-                        RegisterFileForDeletion(testID, Path.GetFileName(reader.Value));
+                        RegisterFileForDeletion(testID, Path.GetFileName(reader.Value.Replace('\\', '/')));
                 }
 
                 if (reader.NodeType == XmlNodeType.EndElement)
