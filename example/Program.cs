@@ -58,8 +58,8 @@ namespace TestStepLib.Example
          {
             if (ids.Count > 0 && !ids.Contains(test.Header.ID))
                continue;
-            mRunTrial(test, evaluator, reporter);
-            Console.WriteLine(test.Header.ID + " " + test.Header.Name + ": " + (test.State == Test.TestState.UNTESTED ? "CANCELLED" : test.State.ToString()));
+            bool cancelled = mRunTrial(test, evaluator, reporter);
+            Console.WriteLine(test.Header.ID + " " + test.Header.Name + ": " + (cancelled ? "CANCELLED" : test.State.ToString()));
          }
 
          AteFileManager.Instance.OnRunEnded();
@@ -68,7 +68,8 @@ namespace TestStepLib.Example
          return reporter;
       }
 
-      private static void mRunTrial(Test test, Evaluator evaluator, ComplianceReporter reporter)
+      /// <summary>Runs one trial of the test; true when the user cancelled it.</summary>
+      private static bool mRunTrial(Test test, Evaluator evaluator, ComplianceReporter reporter)
       {
          test.Evaluator = evaluator;
          test.InMultiTrial = true;   // each run adds a trial to the test's earlier ones
@@ -100,6 +101,7 @@ namespace TestStepLib.Example
          };
 
          test.Reset(false);
+         bool cancelled = false;
          try
          {
             bool lastStep = false;
@@ -112,11 +114,12 @@ namespace TestStepLib.Example
          }
          catch (Test.UserCancelledTestException)
          {
-            Console.WriteLine("  test cancelled");
+            cancelled = true;
          }
          reporter.FinishTestTrial(test);
          AteFileManager.Instance.OnTrialEnded();
          test.CurrentTrialNum++;
+         return cancelled;
       }
    }
 }

@@ -18,5 +18,5 @@ namespace TestStepLib
    }
 
    /// <summary>When the run's results and files are saved for recovery.</summary>
-   public enum AutoRecoveryType { None, After_Each_Test, After_Each_Run }
+   public enum AutoRecoveryType { None, After_Each_Test }
 }

@@ -5,7 +5,7 @@ using System;
 namespace Agilent.Infiniium.AppFW.Remote
 {
    /// <summary>What to do when a test to run already has results.</summary>
-   public enum ExistingResultsAction { AskUser, Replace, Append, Cancel }
+   public enum ExistingResultsAction { AskUser }
 
    /// <summary>Answer a remote client gives in place of a user prompt.</summary>
    public enum CustomPromptAction { Continue, Fail }

@@ -228,7 +228,7 @@ namespace TestStepLib.Tests
          Assert.Equal("1", mScope(":CHAN4:DISP?"));
          // the exit step ends the test: the step after it is not run
          Assert.Contains("Done at 3", mConsole);
-         Assert.Contains("test cancelled", mConsole);
+         Assert.Contains(": CANCELLED", mConsole);
          Assert.Throws<ArgumentException>(() => mVar("after"));
       }
 
