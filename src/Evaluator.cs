@@ -79,7 +79,7 @@ namespace TestStepLib
 
       public double StringToDouble(string text)
       {
-         return Evaluate(SubstituteVars(text));
+         return Evaluate(text);
       }
 
       public int StringToInt(string text)

@@ -41,12 +41,6 @@ namespace TestStepLib
             DoubleActualValue = e.Evaluate(cstep.ActualValue);
       }
 
-      [XmlIgnore]
-      public eMarginStatus MarginStatus
-      {
-         get { return GetMarginStatus(Pass, DoubleMargin); }
-      }
-
       /// <summary>
       /// FAIL when failed or below the critical margin, WARN below the warning margin
       /// (margin highlighting settings), else PASS.

@@ -79,7 +79,7 @@ namespace TestStepLib.Tests
 
          ReportedTestTrialComplianceItem inRange = (ReportedTestTrialComplianceItem)mItem(reporter, 1, "In range");
          Assert.Equal(new[] { "PASS 5.0", "0 V <= VALUE <= 1 V", "950 mV" }, new[] { mResult(reporter, 1, "In range"), inRange.TestDescriptor, inRange.ActualValue });
-         Assert.Equal(ReportedTestTrialComplianceItem.eMarginStatus.WARN, inRange.MarginStatus);
+         Assert.Equal(ReportedTestTrialComplianceItem.eMarginStatus.WARN, ReportedTestTrialComplianceItem.GetMarginStatus(inRange.Pass, inRange.DoubleMargin));
          // the limits are inclusive: a value on a limit passes with no margin
          Assert.Equal(new[] { "PASS 0.0", "PASS 0.0" }, new[] { mResult(reporter, 1, "At max"), mResult(reporter, 1, "At min") });
          // PassTest decides; its margin is the distance to the nominal value

@@ -41,13 +41,12 @@ namespace TestStepLib.Steps
       }
 
       /// <summary>
-      /// True when actual is within the limits. margin: the distance to the nearest limit in
+      /// True when actual is within the limits as last evaluated (UpdateLimits). margin: the distance to the nearest limit in
       /// percent of the limit span (both limits) or of the limit's magnitude (one limit);
       /// negative when outside, NaN when it cannot be told (no limit, or a zero span).
       /// </summary>
       public bool Evaluate(Evaluator eval, double actual, ref double margin)
       {
-         mUpdateLimits(eval);
          bool hasMin = !double.IsNaN(DoubleMin);
          bool hasMax = !double.IsNaN(DoubleMax);
          bool pass = (!hasMin || actual >= DoubleMin) && (!hasMax || actual <= DoubleMax);
@@ -78,16 +77,7 @@ namespace TestStepLib.Steps
       /// </summary>
       public string GetTestDescriptor(Evaluator e, ComplianceStep cs)
       {
-         mUpdateLimits(e);
-         bool hasMin = !double.IsNaN(DoubleMin);
-         bool hasMax = !double.IsNaN(DoubleMax);
-         if (hasMin && hasMax)
-            return mFormat(DoubleMin, cs) + " <= VALUE <= " + mFormat(DoubleMax, cs);
-         if (hasMin)
-            return "VALUE >= " + mFormat(DoubleMin, cs);
-         if (hasMax)
-            return "VALUE <= " + mFormat(DoubleMax, cs);
-         return "";
+         return mDescribe(cs, "{0} <= VALUE <= {1}", "VALUE >= {0}", "VALUE <= {1}");
       }
 
       /// <summary>
@@ -95,16 +85,16 @@ namespace TestStepLib.Steps
       /// </summary>
       public string GetShortTestDescriptor(Evaluator e, ComplianceStep cs)
       {
-         mUpdateLimits(e);
+         return mDescribe(cs, "{0} to {1}", ">= {0}", "<= {1}");
+      }
+
+      // The limits as last evaluated (UpdateLimits), in the form for both, the lower or the upper limit.
+      private string mDescribe(ComplianceStep cs, string both, string lower, string upper)
+      {
          bool hasMin = !double.IsNaN(DoubleMin);
          bool hasMax = !double.IsNaN(DoubleMax);
-         if (hasMin && hasMax)
-            return mFormat(DoubleMin, cs) + " to " + mFormat(DoubleMax, cs);
-         if (hasMin)
-            return ">= " + mFormat(DoubleMin, cs);
-         if (hasMax)
-            return "<= " + mFormat(DoubleMax, cs);
-         return "";
+         string format = hasMin ? (hasMax ? both : lower) : (hasMax ? upper : "");
+         return string.Format(format, hasMin ? mFormat(DoubleMin, cs) : "", hasMax ? mFormat(DoubleMax, cs) : "");
       }
 
       /// <summary>
