@@ -116,6 +116,11 @@ namespace TestStepLib.Example
          {
             cancelled = true;
          }
+         catch (Exception e)
+         {
+            // an error in the test's steps ends this test only
+            AppDebug.ShowException(e, test.Header.Name, "The test stopped at an error in its steps.");
+         }
          reporter.FinishTestTrial(test);
          AteFileManager.Instance.OnTrialEnded();
          test.CurrentTrialNum++;

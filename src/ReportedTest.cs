@@ -249,8 +249,8 @@ namespace TestStepLib
 
       /// <summary>
       /// Are the files (images) of a trial with this margin worth keeping: is it among
-      /// the ComplianceReporter.MaxTrialsToStoreFiles worst trials? A run that replaces
-      /// the earlier trials always keeps them.
+      /// the ComplianceReporter.MaxTrialsToStoreFiles worst trials (a negative margin is a
+      /// failing trial)? A run that replaces the earlier trials always keeps them.
       /// </summary>
       public bool WillFilesBeSavedForThisTrial(double margin)
       {
@@ -260,7 +260,7 @@ namespace TestStepLib
          int worseTrials = 0;
          foreach (ReportedTestTrial trial in mReportedTestTrials.StoredTrials)
          {
-            if (ReportedTestTrial.CompareWorstFirst(trial.Pass, trial.DoubleMargin, true, margin) <= 0)
+            if (ReportedTestTrial.CompareWorstFirst(trial.Pass, trial.DoubleMargin, !(margin < 0), margin) <= 0)
                worseTrials++;
          }
          return worseTrials < ComplianceReporter.MaxTrialsToStoreFiles;

@@ -49,14 +49,14 @@ namespace TestStepLib
         }
         private void mClearHistory()
         {
-            for (int i = mNHistoryEntries ; i >= 0 ; i--)
+            for (int i = mNHistoryEntries - 1; i >= 0 ; i--)
                 mURLHistory[i] = null;
             mNHistoryEntries = 0;
             mCurrentHistoryIndex = 0;
         }
         private void AddHistory(string url)
         {
-            if (url != null && mNHistoryEntries <= MAX_HISTORY && !mInternalNavigate)
+            if (url != null && mNHistoryEntries < MAX_HISTORY && !mInternalNavigate)
             {
                 mURLHistory[mNHistoryEntries] = (string)url.Clone();
                 mNHistoryEntries++;

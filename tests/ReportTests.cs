@@ -299,7 +299,7 @@ namespace TestStepLib.Tests
       [Fact]
       public void ScopeScreenshotWithScalesIsSavedForTheWorstTrialsOnly()
       {
-         mConfigDir = TestDirs.NewConfigDir(mShotTest("vpp"), (":MEASure:VPP? CHANnel1|0.95\n:MEASure:VPP? CHANnel1|0.5\n"
+         mConfigDir = TestDirs.NewConfigDir(mShotTest("vpp"), (":MEASure:VPP? CHANnel1|0.95\n:MEASure:VPP? CHANnel1|0.5\n:MEASure:VPP? CHANnel1|1.1\n:MEASure:VPP? CHANnel1|1.5\n"
             + "*IDN?|KEYSIGHT,DSO9102A,MY1,05.70\n:DISPlay:CGRade?|0\n:DISPlay:DATA? GIF, GRATICULE, ON, NORMAL|@screen.gif\n"
             + ":CHANnel1:DISPlay?|1\n:CHANnel1:SCALe?|0.1\n:CHANnel1:OFFSet?|0\n:TIMebase:SCALe?|1E-9\n:TIMebase:POSition?|0\n:CHANnel2:DISPlay?|0\n"
             + ":FUNCtion1:DISPlay?|0\n:FUNCtion2:DISPlay?|0\n:FUNCtion3:DISPlay?|0\n:FUNCtion4:DISPlay?|0\n"
@@ -330,15 +330,10 @@ namespace TestStepLib.Tests
          reporter = mRun(null, "");
          Assert.Null(mImage(reporter, 1));
          Assert.Single(Directory.GetFiles(Settings.GetInstance().ReportFilesDir, "*.png"));
-      }
-
-      [Fact]
-      public void ComplianceStepWithoutPassTestOrLimitsIsAnError()
-      {
-         Exception e = Assert.ThrowsAny<Exception>(() => mRun(TestXml(1, "Bad",
-            "<Step " + X + "'ComplianceStep'><ActualDescriptor>x</ActualDescriptor><ActualValue>1</ActualValue></Step>"), ""));
-
-         Assert.Contains("No PassTest and no pass limits", e.ToString());
+         // failing trials (-10 %, then -50 %): the worse one keeps its screenshot
+         mRun(null, "");
+         reporter = mRun(null, "");
+         Assert.NotNull(mImage(reporter, 3));
       }
    }
 }

@@ -41,6 +41,24 @@ namespace TestStepLib.Tests
          return Program.Run(mConfigDir, mDeviceDir, new List<int>(ids));
       }
 
+      /// <summary>Reads the results file when the example prints test 1's line.</summary>
+      private class RawResultsAtTest1Line : StringWriter
+      {
+         public string[] Lines;
+         private readonly string mFile;
+
+         public RawResultsAtTest1Line(string file)
+         {
+            mFile = file;
+         }
+
+         public override void WriteLine(string value)
+         {
+            if (value.StartsWith("1 ") && File.Exists(mFile))
+               Lines = File.ReadAllLines(mFile);
+         }
+      }
+
       private string mScratch(string file)
       {
          return Path.Combine(mDeviceDir, "ScratchPad", file);
@@ -50,9 +68,19 @@ namespace TestStepLib.Tests
       public void RawResultsAreSavedAfterEachTestWhenAskedAndRemovedWithTheResult()
       {
          Settings.GetInstance().AutoRecoveryDataMode = AutoRecoveryType.After_Each_Test;
-         // the run breaks in test 2: test 1's results are saved already
-         Assert.ThrowsAny<Exception>(() => mRun(true));
-         Assert.Equal(new[] { "1,-1,0.812", "1,-2,-44.0", "1,0," }, File.ReadAllLines(mScratch("RawResults.txt")));
+         // when the run prints test 1's line, before test 2, test 1's results are saved already
+         TextWriter console = Console.Out;
+         RawResultsAtTest1Line atTest1 = new RawResultsAtTest1Line(mScratch("RawResults.txt"));
+         Console.SetOut(atTest1);
+         try
+         {
+            mRun(true);
+         }
+         finally
+         {
+            Console.SetOut(console);
+         }
+         Assert.Equal(new[] { "1,-1,0.812", "1,-2,-44.0", "1,0," }, atTest1.Lines);
 
          Settings.GetInstance().AutoRecoveryDataMode = AutoRecoveryType.None;
          File.AppendAllText(mScratch("RawResults.txt"), "2,-1,1\n");

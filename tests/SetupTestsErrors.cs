@@ -45,6 +45,12 @@ namespace TestStepLib.Tests
             Assert.True(report.CanGoForward());
             report.NavigateForward();
             Assert.False(report.CanGoForward());
+
+            // more pages than the history holds: the newest are not kept, and the report opens again
+            for (int i = 0; i < 600; i++)
+               browser.Arrive("file:///tmp/page" + i + ".html");
+            report.NavigateToReport();
+            Assert.False(report.CanGoBack());
          }
       }
 

@@ -43,9 +43,13 @@ namespace TestStepLib.Tests
          }
       }
 
-      private Exception mRunFails(string steps, string scope)
+      // Runs the steps; the error that ended the test, as the run's exception.log tells it.
+      private string mRunFails(string steps, string scope)
       {
-         return Assert.ThrowsAny<Exception>(() => mRun(steps, scope));
+         string log = Path.Combine(mDeviceDir, "ScratchPad", "exception.log");
+         File.Delete(log);
+         mRun(steps, scope);
+         return File.ReadAllText(log);
       }
 
       private static string mScope(string query)
@@ -274,16 +278,16 @@ namespace TestStepLib.Tests
       }
 
       [Fact]
-      public void BadStepParametersStopTheRun()
+      public void BadStepParametersEndTheTest()
       {
-         Assert.Contains("invalid SetVariable expression", mRunFails("<Step " + X + "'SetConfigStep' action='no assignment' />", "").Message);
+         Assert.Contains("invalid SetVariable expression", mRunFails("<Step " + X + "'SetConfigStep' action='no assignment' />", ""));
          Assert.Contains("not supported for this signal", mRunFails("<Step " + X + "'WindowDataStep'><Axis>VERTICAL</Axis><Signal>DIFF1</Signal></Step>",
-            ":MEASure:VMAX? DIFF1|1\n:MEASure:VMIN? DIFF1|0\n").Message);
-         Assert.Contains("Annotation# must be between 1 and 12", mRunFails("<Step " + X + "'AnnotationStep'><Num>13</Num></Step>", "").Message);
-         Assert.Contains("device not found: nodevice", mRunFails("<Step " + X + "'SiclCommandFile' action='c.cmd' DeviceName='nodevice' />", "").Message);
-         Assert.Contains("device not found: nodevice", mRunFails("<Step " + X + "'CommandStep' action='*RST' device='nodevice' />", "").Message);
-         Assert.Contains("File does not exist: missing.xml", mRunFails("<Step " + X + "'XmlStep' action='missing.xml' />", "").Message);
-         Assert.IsType<Test.AbortTestException>(mRunFails("<Step " + X + "'MessageBoxStep'><Buttons>Maybe</Buttons></Step>", ""));
+            ":MEASure:VMAX? DIFF1|1\n:MEASure:VMIN? DIFF1|0\n"));
+         Assert.Contains("Annotation# must be between 1 and 12", mRunFails("<Step " + X + "'AnnotationStep'><Num>13</Num></Step>", ""));
+         Assert.Contains("device not found: nodevice", mRunFails("<Step " + X + "'SiclCommandFile' action='c.cmd' DeviceName='nodevice' />", ""));
+         Assert.Contains("device not found: nodevice", mRunFails("<Step " + X + "'CommandStep' action='*RST' device='nodevice' />", ""));
+         Assert.Contains("File does not exist: missing.xml", mRunFails("<Step " + X + "'XmlStep' action='missing.xml' />", ""));
+         Assert.Contains("Test+AbortTestException", mRunFails("<Step " + X + "'MessageBoxStep'><Buttons>Maybe</Buttons></Step>", ""));
          Assert.Contains("Unknown message box button type: Maybe", mConsole);
       }
    }

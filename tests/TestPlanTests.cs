@@ -175,6 +175,27 @@ namespace TestStepLib.Tests
          Assert.True(TestPlanMgr.I.StartingRun(ref message, new List<int> { 900 }));
          Assert.True(TestPlanMgr.I.WillChildIdExecuteThisRun(901));
          Assert.False(TestPlanMgr.I.WillChildIdExecuteThisRun(902));
+
+         // parent 100 over Speed and Lanes excludes 8G with x4: its child for 8G/x4 never runs, though both are ticked
+         File.WriteAllText(Path.Combine(ConfigDir, "app", "config", "testmap.xml"), MAP.Replace("</Maps>", "<Map parentid=\"100\"><Variable name=\"Speed\"><Values>"
+            + "<Value name=\"Speed_5G\"><childid>101</childid></Value><Value name=\"Speed_8G\"><Variable name=\"Lanes\"><Values><Value name=\"Lanes_x1\"><childid>103</childid></Value>"
+            + "<Value name=\"Lanes_x4\"><childid>104</childid></Value></Values></Variable></Value></Values></Variable></Map></Maps>"));
+         PermutationPredicateContainer exclusions = new PermutationPredicateContainer();
+         exclusions.Add(new PermutationPredicate { Operator = "AND", Terms = new[] { new PermutationTerm("Speed", "Speed_8G"), new PermutationTerm("Lanes", "Lanes_x4") } });
+         AllTestInfo.Add(new TestInfo(100, "Lanes", exclusions));
+         TestPlanMgr.I.Initialize(AllTestInfo, new ComplianceReporter());
+         TestPlanMgr.I.AvailableTestIds = new List<int> { 900, 905, 100 };
+         List<PermutationTerm> terms = BothSpeeds();
+         foreach (string lanes in new[] { "Lanes_x1", "Lanes_x4" })
+         {
+            SetUp.Controls.Add(new PersistentCheckBox { Name = lanes, TestPlanConfigVar = "Lanes", Checked = true });
+            terms.Add(new PermutationTerm("Lanes", lanes));
+         }
+         SetUp.Speed8G.Checked = true;
+         TestPlanMgr.I.CreateTestPlan(terms, 100);
+         Assert.True(TestPlanMgr.I.StartingRun(ref message, new List<int> { 100 }), message);
+         Assert.True(TestPlanMgr.I.WillChildIdExecuteThisRun(103));
+         Assert.False(TestPlanMgr.I.WillChildIdExecuteThisRun(104));
       }
 
       [Fact]
@@ -276,9 +297,11 @@ namespace TestStepLib.Tests
          Assert.True(TestPlanMgr.I.TestPlanRunEnabled);
          Assert.True(second.Checked);
          Assert.True(button.Enabled);
-         TestPlanMgr.I.TestPlanRunEnabled = false;
+         second.Checked = false;
+         Assert.False(TestPlanMgr.I.TestPlanRunEnabled);
          Assert.False(first.Checked);
          Assert.False(second.Checked);
+         Assert.False(button.Enabled);
       }
 
       [Fact]

@@ -119,11 +119,17 @@ namespace TestStepLib.TestPlan
         }
 
         /// <summary>
-        /// True if every given term is one of the settings this plan permutes.
+        /// True if one permutation of this plan (its tree, without the excluded
+        /// combinations) holds every given term.
         /// </summary>
         public bool AreAllPermutationTermsRequired( List<PermutationTerm> terms )
         {
-            return SettingsToPermute.ContainsAllTerms( terms );
+            Permutation required = new Permutation();
+            foreach( PermutationTerm term in terms )
+            {
+                required.Add( term );
+            }
+            return mAnyPermutationContains( mPermutationTree.Trunk, new Permutation(), required );
         }
 
         public PermutationCompletionStatus GetCompletionStatus()
@@ -181,6 +187,25 @@ namespace TestStepLib.TestPlan
         public void OnProjectLoaded()
         {
             ResetCompletionStatus();
+        }
+
+        // Walks the paths from the branch down to its leaves, path holding the terms above it.
+        private static bool mAnyPermutationContains( PermutationBranch branch, Permutation path, Permutation required )
+        {
+            if( branch.SubBranches.Count == 0 )
+            {
+                return path.Contains( required );
+            }
+            foreach( PermutationBranch subBranch in branch.SubBranches )
+            {
+                Permutation subPath = new Permutation( path );
+                subPath.Add( new PermutationTerm( branch.SubBranchVarName, subBranch.Value ) );
+                if( mAnyPermutationContains( subBranch, subPath, required ) )
+                {
+                    return true;
+                }
+            }
+            return false;
         }
 
         private static PermutationBranch mFindLeaf( PermutationBranch branch, Permutation permutation )

@@ -950,7 +950,7 @@ namespace TestStepLib.TestPlan
         {
             if( !mUpdatingCheckBoxes )
             {
-                TestPlanRunEnabled = mEnableTestPlanRunCheckBoxes[0].Checked;
+                TestPlanRunEnabled = ((CheckBox)sender).Checked;
             }
         }
 
