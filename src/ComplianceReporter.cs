@@ -366,8 +366,11 @@ namespace TestStepLib
             {
                Test test = mTestList.GetTest(reportedTest.TestDescription.TestID);
 
-               reportedTest.CopyTestStaticInfoFrom(test);
-               reportedTest.CopyTestSummaryInfoFrom(test.GetLastComplianceStep());
+               if (test != null)
+               {
+                  reportedTest.CopyTestStaticInfoFrom(test);
+                  reportedTest.CopyTestSummaryInfoFrom(test.GetLastComplianceStep());
+               }
                reportedTest.PostDeserialize();
             }
             SyncTestsToResults();
@@ -425,6 +428,7 @@ namespace TestStepLib
                if (tt != null && !tt.NeedsRetest)
                {
                   Prereqs.Remove(id);
+                  b = true;
                }
             }
          }
@@ -670,6 +674,7 @@ namespace TestStepLib
                   Pen p = new Pen(Color.FromArgb(60, Color.White), 1f);
                   int xy = (int)((i / ((double)N_YDIVS)) * printBitmap.Height);
                   gfxScreenBmp.DrawLine(p, 0, xy, printBitmap.Width, xy);
+                  p.Dispose();
                }
 
                for (int i = 0; i <= N_XDIVS; i++)
@@ -677,11 +682,14 @@ namespace TestStepLib
                   Pen p = new Pen(Color.FromArgb(60, Color.White), 1f);
                   int xy = (int)((i / ((double)N_XDIVS)) * printBitmap.Width);
                   gfxScreenBmp.DrawLine(p, xy, 0, xy, printBitmap.Height);
+                  p.Dispose();
                }
 
                Rectangle r = new Rectangle(0, 0, 640, 480);
                gfxScreenBmp.DrawString("QuickTest Graphic", scalesFont, BkBrush, r.Left + 1, r.Top + 1);
                gfxScreenBmp.DrawString("QuickTest Graphic", scalesFont, TextBrush, r.Left, r.Top);
+               TextBrush.Dispose();
+               BkBrush.Dispose();
             }
             else
             {
@@ -763,6 +771,9 @@ namespace TestStepLib
                gfxScreenBmp.FillRectangle(BkBrushScales, rBkGrndScales);
                gfxScreenBmp.DrawString(mGetScalesString(IO), scalesFont, BkBrush2, rBkGrndScales.Left + 1, rBkGrndScales.Top + 1);
                gfxScreenBmp.DrawString(mGetScalesString(IO), scalesFont, TextBrush2, rBkGrndScales.Left, rBkGrndScales.Top);
+               TextBrush2.Dispose();
+               BkBrush2.Dispose();
+               BkBrushScales.Dispose();
             }
 
 
@@ -1019,7 +1030,8 @@ namespace TestStepLib
 
             Test test = mTestList.GetTest(reportedTest.TestDescription.TestID);
             mRemoveResultAt(index);
-            test.Reset(true);
+            if (test != null)
+               test.Reset(true);
 
             if (mResultDeleted != null && !mInhibitChangeEvents)
                mResultDeleted(test, new ResultEventArgs(test, reportedTest));
@@ -1037,7 +1049,8 @@ namespace TestStepLib
          if (cr != null)
          {
             Test test = mTestList.GetTest(id);
-            test.ResetMultiTrial();
+            if (test != null)
+               test.ResetMultiTrial();
 
             DeleteResult(cr);
          }
@@ -1062,8 +1075,11 @@ namespace TestStepLib
          mRemoveResult(reportedTest);
 
          Test test = mTestList.GetTest(reportedTest.TestDescription.TestID);
-         test.State = Test.TestState.UNTESTED;
-         test.ResetMultiTrial();
+         if (test != null)
+         {
+            test.State = Test.TestState.UNTESTED;
+            test.ResetMultiTrial();
+         }
 
          if (mResultDeleted != null && !mInhibitChangeEvents)
             mResultDeleted(test, new ResultEventArgs(test, reportedTest));
@@ -1228,7 +1244,7 @@ namespace TestStepLib
             long NumTrialsUsed = 0;
             foreach (ReportedTest reportedTest in ReportedTests)
             {
-               if (reportedTest.TrialSummary.NumTrials > NumTrialsUsed)
+               if (reportedTest.TrialSummary.NumStoredTrials > NumTrialsUsed)
                   NumTrialsUsed = reportedTest.TrialSummary.NumStoredTrials;
             }
             return NumTrialsUsed;

@@ -76,7 +76,7 @@ namespace TestStepLib
         {
             Evaluator e = Evaluator.Instance;
 
-            e.SubstituteVars(cstep.GetTestDescriptor(e, cstep));
+            DescriptorTag = e.SubstituteVars(cstep.GetTestDescriptor(e, cstep));
 
             string evaledActDescriptor = e.SubstituteVars(cstep.ActualDescriptor);
 

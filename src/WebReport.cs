@@ -136,18 +136,18 @@ namespace TestStepLib
         }
         public void NavigateBack()
         {
-            mInternalNavigate = true;
             if (mCurrentHistoryIndex > 0)
             {
+                mInternalNavigate = true;
                 mCurrentHistoryIndex--;
                 mNavigateToCurrent();
             }
         }
         public void NavigateForward()
         {
-            mInternalNavigate = true;
             if (mCurrentHistoryIndex < mNHistoryEntries - 1)
             {
+                mInternalNavigate = true;
                 mCurrentHistoryIndex++;
                 mNavigateToCurrent();
             }

@@ -233,6 +233,13 @@ namespace TestStepLib.Tests
          Assert.Null(reporter.GetReportedTest(2));
          Assert.Equal("DSO90804A", config.ModelNumber);
          Assert.Equal(1, added);
+
+         // a result whose test has left the test list is kept, and the header still loads
+         config.ModelNumber = "other";
+         reporter = new ComplianceReporter(new TestList(), new Evaluator(), new ReportHeader(), null);
+         reporter.DoLoadReport(Path.Combine(scratch, ComplianceReporter.REPORT_FILENAME));
+         Assert.Equal(new object[] { 1L, false }, new object[] { reporter.GetReportedTest(1).NumTrials, reporter.GetReportedTest(1).Pass });
+         Assert.Equal("DSO90804A", config.ModelNumber);
       }
 
       [Fact]

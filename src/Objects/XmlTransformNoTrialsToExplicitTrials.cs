@@ -45,7 +45,6 @@ namespace TestStepLib.Objects
                 mCreateRefStat(xmlDoc, nodeRefStats, nodeRef);
                 mCount += 1;
             }
-            XmlDocumentHelper.CreateChildElement(xmlDoc, nodeResult, "ReferenceStat");
 
         }
         static void mCreateRefStat(XmlDocument xmlDoc, XmlNode nodeRefStats, XmlNode nodeReference)
