@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
+using System.Threading;
 using TestStepLib;
 using TestStepLib.Example;
 using Xunit;
@@ -40,6 +42,21 @@ namespace TestStepLib.Tests
          {
             Console.SetOut(console);
             mConsole = output.ToString();
+         }
+      }
+
+      // Runs the steps on a PC whose culture writes a comma for the decimal point.
+      private ComplianceReporter mRunCommaCulture(string steps, string scope, params string[] files)
+      {
+         CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+         Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+         try
+         {
+            return mRun(steps, scope, files);
+         }
+         finally
+         {
+            Thread.CurrentThread.CurrentCulture = culture;
          }
       }
 
@@ -84,6 +101,7 @@ namespace TestStepLib.Tests
             + "<Step " + X + "'CmdFileStep' action='c3.cmd' />"
             + "<Step " + X + "'RepeatCommandStep'><Command>:ACQuire:COUNt $(4*2)</Command><RepCount>3</RepCount><UseErrQuery>true</UseErrQuery></Step>"
             + "<Step " + X + "'SetMemDepthStep' action='$(1E6)' prompt_error='true' />"
+            + "<Step " + X + "'SetMemDepthStep' action='1E6' />"
             + "<Step " + X + "'AnnotationStep' action='Vpp $(0.4*2)'><Num>3</Num><Grid>2</Grid></Step>"
             + "<Step " + X + "'AnnotationStep'><Num>4</Num><Display>false</Display></Step>"
             + "<Step " + X + "'SetThresholdsStep'><Level>0.5</Level><Hysteresis>0.25</Hysteresis><Signal>CHAN$(1)</Signal></Step>"
@@ -111,6 +129,8 @@ namespace TestStepLib.Tests
          // the scope took less memory than asked: the warning is reported
          Assert.Equal("500000", mScope(":ACQ:POIN?"));
          Assert.Contains("the memory depth has been set to 500,000 points", mItem(reporter, "Warning").ActualValue);
+         // reported without the prompt too (the default)
+         Assert.Equal(2, reporter.GetReportedTest(1).TrialResults[0].TrialReferences.FindAll(i => i.ActualDescriptor == "Warning").Count);
          Assert.Equal("\"Vpp 0.8\"", mScope(":DISP:ANN3:TEXT?"));
          Assert.Equal("2", mScope(":DISP:ANN3:GRID?"));
          Assert.Equal("1", mScope(":DISP:ANN3:DISP?"));
@@ -128,6 +148,10 @@ namespace TestStepLib.Tests
          Assert.Equal("MTREND", mScope(":WAV:SOUR?"));
          Assert.Equal("0", mScope(":MARK:MODE?"));
          Assert.Contains("Aligning mask", mConsole);
+
+         // a fractional position on a PC writing decimal commas goes with a point
+         mRunCommaCulture("<Step " + X + "'AnnotationStep' action='Note'><XPosition>0.5</XPosition></Step>", "");
+         Assert.Equal("0.5", mScope(":DISP:ANN1:XPOS?"));
       }
 
       [Fact]
@@ -172,7 +196,8 @@ namespace TestStepLib.Tests
          Assert.Equal(0.5, mVar("vpp"));
          Assert.Equal(new[] { 1.0, 3, 2, 3, 2 }, new[] { mVar("f_min"), mVar("f_max"), mVar("f_mean"), mVar("f_count"), mVar("f") });
          Assert.Equal(new[] { 3.4E-11, 2 }, new[] { mVar("rd_max"), mVar("rd_count") });
-         Assert.Equal(2E-9, double.Parse(mScope(":TIM:WIND:DEL?")), 15);
+         // measured at 1E-9 and 2E-9, then stepped on once more
+         Assert.Equal(3E-9, double.Parse(mScope(":TIM:WIND:DEL?")), 15);
          Assert.Equal(new[] { 3.2E-11, 3.4E-11, 1E-12, 50 }, new[] { mVar("rise"), mVar("rise_max"), mVar("rise_stddev"), mVar("rise_count") });
          Assert.Equal(new[] { 2.0, 3, 2.5, 2 }, new[] { mVar("acc_min"), mVar("acc_max"), mVar("acc_mean"), mVar("acc_count") });
          Assert.Equal(4, mVar("p"));
@@ -182,6 +207,19 @@ namespace TestStepLib.Tests
          Assert.Equal("FOREVER", mScope(":MTES:RUM?"));
          Assert.Equal("TRIG", mScope(":TRIG:SWE?"));
          Assert.Equal(1, mVar("done"));
+
+         // on a PC writing decimal commas: the time goes to the scope, and its answers are read, with points
+         mRunCommaCulture("<Step " + X + "'MeasStep' action='vpp = :MEASure:VPP? CHANnel1' />"
+            + "<Step " + X + "'RepeatMeasStep'><RepCount>1</RepCount><MeasQuery>:MEASure:FREQuency? CHANnel1</MeasQuery><StatsVar>f</StatsVar></Step>"
+            + "<Step " + X + "'RepeatDelayedMeas'><RepCount>1</RepCount><DelayStart>1.5E-9</DelayStart><SearchMeasString>Rise time</SearchMeasString><BaseVariable>rd</BaseVariable><StatIndex>2</StatIndex></Step>"
+            + "<Step " + X + "'RunMaskTestStep'><Time>0.5</Time><RunUntilType>TIME</RunUntilType><ReportResults>false</ReportResults><NeedImage>false</NeedImage></Step>"
+            + "<Step " + X + "'GetMeasStatsStep'><StatsVar>rise</StatsVar></Step>",
+            ":ACQuire:AVERage?|0\n:DISPlay:PERSistence?|MIN\n:MTESt:RUNning?|0\n:MTESt:NREGions?|0\n"
+            + ":MEASure:RESults?|@results.txt\n:MEASure:VPP? CHANnel1|0.5\n:MEASure:FREQuency? CHANnel1|1.5E9\n",
+            "results.txt", "Rise time,3.2E-11,3.0E-11,3.4E-11,3.1E-11,1E-12,50\n");
+         Assert.Equal("TIME, 0.5", mScope(":MTES:RUM?"));
+         Assert.Equal("1.5E-09", mScope(":TIM:WIND:DEL?"));
+         Assert.Equal(new[] { 0.5, 1.5E9, 3.4E-11, 3.2E-11, 3.4E-11 }, new[] { mVar("vpp"), mVar("f"), mVar("rd_max"), mVar("rise"), mVar("rise_max") });
       }
 
       [Fact]
@@ -192,6 +230,8 @@ namespace TestStepLib.Tests
          mRun("<Step " + X + "'ComputeStep'><Expression>n = 0</Expression></Step>"
             + "<Step " + X + "'ComputeStep'><Expression>w = 0</Expression></Step>"
             + "<Step " + X + "'RepeatStep'><RepCount>$(1+2)</RepCount><Steps><Step " + X + "'ComputeStep'><Expression>n = n + 1</Expression></Step></Steps></Step>"
+            + "<Step " + X + "'ComputeStep'><Expression>r = 0</Expression></Step>"
+            + "<Step " + X + "'RepeatStep'><RepCount>n - 1</RepCount><Steps><Step " + X + "'ComputeStep'><Expression>r = r + 1</Expression></Step></Steps></Step>"
             + "<Step " + X + "'WhileStep'><Condition>w &lt; 4</Condition><Steps><Step " + X + "'ComputeStep'><Expression>w = w + 1</Expression></Step>"
             + "<Step " + X + "'SleepStep' action='10' /></Steps></Step>"
             + "<Step " + X + "'ConditionalStep'><Condition>n == 3</Condition><Steps><Step " + X + "'SetConfigStep' action='flowGain = $(n * 2)' /></Steps></Step>"
@@ -204,6 +244,7 @@ namespace TestStepLib.Tests
             + "<Step " + X + "'MessageBoxStep'><Title>Note</Title><Message>Ready at $(n)</Message><MessageType>stat_msg</MessageType></Step>"
             + "<Step " + X + "'VerifyConfigValueStep'><ConfigName>flowMode</ConfigName><ResponseConfig>flowModeAnswer</ResponseConfig><TestValue>manual</TestValue>"
             + "<Title>Mode</Title><Prompt>Manual mode?</Prompt><DefaultResponse>skip</DefaultResponse><DefaultConfigValue>manual</DefaultConfigValue></Step>"
+            + "<Step " + X + "'VerifyConfigValueStep'><ConfigName>flowUnset</ConfigName><ResponseConfig>flowUnsetAnswer</ResponseConfig><TestValue>manual</TestValue><DefaultResponse>skip</DefaultResponse></Step>"
             + "<Step " + X + "'VerifyConnectionStep' action='CHAN$(1) probe' />"
             + "<Step " + X + "'XmlStep' action='manual.xml' />"
             + "<Step " + X + "'XmlStep' action='cmdfile.xml' />"
@@ -215,7 +256,7 @@ namespace TestStepLib.Tests
             "app/cmdfile.xml", "<StepInfo><Type>CmdFileScope</Type><Filename>c4.cmd</Filename></StepInfo>",
             "app/c4.cmd", ":CHANnel4:DISPlay ON\n", "app/config/sub.xml", sub);
 
-         Assert.Equal(new[] { 3.0, 4, 30 }, new[] { mVar("n"), mVar("w"), mVar("sub") });
+         Assert.Equal(new[] { 3.0, 4, 30, 2 }, new[] { mVar("n"), mVar("w"), mVar("sub"), mVar("r") });
          Assert.Throws<ArgumentException>(() => mVar("skipped"));
          Config config = Config.GetInstance();
          Assert.Equal("6", config.GetVariable("flowGain"));
@@ -226,6 +267,7 @@ namespace TestStepLib.Tests
          Assert.Contains("[Stat_Msg] Note: Ready at 3", mConsole);
          Assert.Equal("manual", config.GetVariable("flowMode"));
          Assert.Equal("yes", config.GetVariable("flowModeAnswer"));
+         Assert.Equal("skip", config.GetVariable("flowUnsetAnswer"));
          Assert.Contains("Connect CHAN1 probe", mConsole);
          Assert.Contains("Probe CHAN1: Perform the required actions. Clip the probe on", mConsole);
          Assert.Contains("Confirm to go on with the test.", mConsole);
@@ -249,15 +291,24 @@ namespace TestStepLib.Tests
             + "<Step " + X + "'AccumulateResultTableStep'><Operation>ADD_ROW</Operation><Value>1,$(vpp)</Value></Step>"
             + "<Step " + X + "'AccumulateResultTableStep'><Operation>ADD_ROW</Operation><Value>2,0.9</Value></Step>"
             + "<Step " + X + "'AccumulateResultTableStep'><Operation>REPORT</Operation></Step>"
+            + "<Step " + X + "'AccumulateResultTableStep'><Operation>INITIALIZE_HEADER</Operation><ActualDescriptor>Pairs</ActualDescriptor><Value>A;Bb</Value><ColumnDelimiter>;</ColumnDelimiter></Step>"
+            + "<Step " + X + "'AccumulateResultTableStep'><Operation>ADD_ROW</Operation><Value>1;2</Value></Step>"
+            + "<Step " + X + "'AccumulateResultTableStep'><Operation>REPORT</Operation></Step>"
             + "<Step " + X + "'ReportImageStep'><DeleteOriginal>false</DeleteOriginal><Filename>" + image + "</Filename><Caption>Eye $(1)</Caption></Step>",
             "");
 
          Assert.Equal("812 mV", mItem(reporter, "Amplitude 1").ActualValue);
          Assert.Equal("N5", mItem(reporter, "Probe").ActualValue);
          Assert.StartsWith("Lane  Vpp    \n1     0.812  \n2     0.9    \n", mItem(reporter, "Lanes").ActualValue);
+         Assert.StartsWith("A  Bb  \n1  2   \n", mItem(reporter, "Pairs").ActualValue);
          ReportedTestTrialItem eye = mItem(reporter, "Eye 1");
          Assert.True(File.Exists(Path.Combine(Settings.GetInstance().ReportDir, eye.ImageFile)));
          Assert.True(File.Exists(image));
+
+         // on a PC writing decimal commas the value is reported, shown in the PC's own format
+         mDeviceDir = TestDirs.NewDeviceDir();
+         reporter = mRunCommaCulture("<Step " + X + "'ReportMeasStep'><ActualDescriptor>Amplitude</ActualDescriptor><ActualValue>0.8125 * 1000</ActualValue><Units>mV</Units></Step>", "");
+         Assert.Equal("812,5 mV", mItem(reporter, "Amplitude").ActualValue);
       }
 
       [Fact]

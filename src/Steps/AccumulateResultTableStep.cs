@@ -48,7 +48,7 @@ namespace TestStepLib.Steps
                             cs.ActualDescriptor = sActualDescriptor;
                             cs.code = true;
                             string ret = "";
-                            char[] spliton = {sColumnDelimiter[0]};
+                            char[] spliton = {TestStepLib.Steps.AccumulateResultTableStep.sColumnDelimiter[0]};
                             char[] splitlines = {'\n'}; //split on newlines
                             string[] lines = sResults.Split(splitlines);
                             int[] maxColWidths = new int[MAX_COLS]; // Can't be more than constant MAX_COLS columns

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Windows.Forms;
 using System.Xml.Serialization;
 using System.Drawing.Design;
@@ -68,8 +69,8 @@ namespace TestStepLib.Steps
                 {
                     scope.Output(scpi + ":TEXT \"" + annText + "\"");
                     scope.Output(scpi + ":GRID " + gridStatus);
-                    scope.Output(scpi + ":XPOSition " + xpos);
-                    scope.Output(scpi + ":YPOSition " + ypos);
+                    scope.Output(scpi + ":XPOSition " + xpos.ToString(CultureInfo.InvariantCulture));
+                    scope.Output(scpi + ":YPOSition " + ypos.ToString(CultureInfo.InvariantCulture));
                     scope.Output(scpi + ":DISPlay ON");
                 }
             }

@@ -124,7 +124,7 @@ namespace TestStepLib.Steps
 		public string GetShortTestDescriptor(Evaluator e, ComplianceStep cs)
 		{
 			if (TestDescriptor != null && TestDescriptor != "")
-				return TestDescriptor;
+				return Eval.SubstituteVars(TestDescriptor);
 			if (PassLimits == null)
 				return "";
 			PassLimits.UpdateLimits(cs);
@@ -164,11 +164,12 @@ namespace TestStepLib.Steps
 				bool bResult = false;
 				if(PassTest != null && PassTest != "")
 				{
+					DoubleMargin = double.NaN;
 					try{
 						if(ManualMargin && ManualMarginValue != null)
 							DoubleMargin = Eval.Evaluate(ManualMarginValue);
 						else
-							if (Nominal != double.NaN)
+							if (!double.IsNaN(Nominal))
 							{
 								double measured = Eval.Evaluate(ActualValue);
 								DoubleMargin = -Math.Abs(measured - Nominal);

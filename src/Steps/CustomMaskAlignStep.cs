@@ -25,7 +25,10 @@ namespace TestStepLib.Steps
             Sicl IO = IOManager.I.GetConnection();
             FireStatusChanged("Aligning mask.  Please Wait...", "Aligning Mask...", mStatusInfo);
             IO.Timeout = Timeout;
-            IO.Query(":MTES:ALIGN;*OPC?");
+            if (IO.Query(":MTES:ALIGN;*OPC?") == null)
+            {
+               throw new Exception("timeout issuing query: :MTES:ALIGN;*OPC?");
+            }
             rslt = true;
          }
          catch (Exception e)

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using AgtAppUtilClass;
 
 namespace TestStepLib.Steps
@@ -47,12 +48,12 @@ namespace TestStepLib.Steps
                throw new Exception("no statistics for measurement " + measNum + " in: " + response);
             }
 
-            Eval.SetVar(statsVar, double.Parse(fields[first + 1]));
-            Eval.SetVar(statsVar + "_min", double.Parse(fields[first + 2]));
-            Eval.SetVar(statsVar + "_max", double.Parse(fields[first + 3]));
-            Eval.SetVar(statsVar + "_mean", double.Parse(fields[first + 4]));
-            Eval.SetVar(statsVar + "_stddev", double.Parse(fields[first + 5]));
-            Eval.SetVar(statsVar + "_count", double.Parse(fields[first + 6]));
+            Eval.SetVar(statsVar, double.Parse(fields[first + 1], CultureInfo.InvariantCulture));
+            Eval.SetVar(statsVar + "_min", double.Parse(fields[first + 2], CultureInfo.InvariantCulture));
+            Eval.SetVar(statsVar + "_max", double.Parse(fields[first + 3], CultureInfo.InvariantCulture));
+            Eval.SetVar(statsVar + "_mean", double.Parse(fields[first + 4], CultureInfo.InvariantCulture));
+            Eval.SetVar(statsVar + "_stddev", double.Parse(fields[first + 5], CultureInfo.InvariantCulture));
+            Eval.SetVar(statsVar + "_count", double.Parse(fields[first + 6], CultureInfo.InvariantCulture));
             AppDebug.Trace(", Statistics of " + fields[first] + " into " + statsVar);
             success = true;
          }

@@ -127,6 +127,7 @@ namespace TestStepLib.Steps
                     
                     if( this.StopOnFailureCondition == StopOnFailureType.AnyWaveformPassesAll)
                     {
+                        haveFailures = numFailures > 0;
                         if( numFailures == prevFailures) break;// if it hasn't changed since last query, end now. 
                         else prevFailures = numFailures;
                     }

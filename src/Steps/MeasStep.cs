@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Text.RegularExpressions;
 using System.Threading;
 using AgtAppUtilClass;
@@ -55,18 +56,18 @@ namespace TestStepLib.Steps
                 else if (WaitForValid)
                 {
                     int attempts = 1;
-                    double d = double.Parse(response);
+                    double d = double.Parse(response, CultureInfo.InvariantCulture);
                     while ((d == mInvalidValue) && (attempts < MaxAttempts))
                     {
                         Thread.Sleep(WaitInterval);
                         d = io.QueryDouble(query);
                         attempts++;
                     }
-                    response = d.ToString("R");
+                    response = d.ToString("R", CultureInfo.InvariantCulture);
                 }
 
-                AppDebug.Trace(", Assigning " + variable + "= " + query + " (" + double.Parse(response) + ")");
-                Eval.SetVar(variable, float.Parse(response));
+                AppDebug.Trace(", Assigning " + variable + "= " + query + " (" + double.Parse(response, CultureInfo.InvariantCulture) + ")");
+                Eval.SetVar(variable, float.Parse(response, CultureInfo.InvariantCulture));
                 success = true;
             }
             catch (Exception e)

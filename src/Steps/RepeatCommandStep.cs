@@ -48,6 +48,10 @@ namespace TestStepLib.Steps
                 }
                 success = true;
             }
+            catch (Test.UserCancelledTestException e)
+            {
+                throw e;
+            }
             catch (Exception e)
             {
                 AppDebug.DoException(e, "Error Repeating Meas Step to Scope.");

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using AgtAppUtilClass;
 
 namespace TestStepLib.Steps
@@ -27,7 +28,7 @@ namespace TestStepLib.Steps
                 AgtAppUtilClass.Sicl IO = IOManager.I.GetConnection();
                 FireStatusChanged("Performing automated step (Sending Data)...", "", mStatusInfo);
 
-                IO.Output(":TIMEBASE:WINDOW:DELAY " + DelayStart);
+                IO.Output(":TIMEBASE:WINDOW:DELAY " + DelayStart.ToString(CultureInfo.InvariantCulture));
 
                 for (int i = 0; i < RepCount; i++)
                 {
@@ -62,7 +63,7 @@ namespace TestStepLib.Steps
                     }
                     String[] buffer2 = valueResults.Split(',');
 
-                    temp = double.Parse(buffer2[StatIndex]);
+                    temp = double.Parse(buffer2[StatIndex], CultureInfo.InvariantCulture);
 
                     if (temp > max)
                     {
@@ -75,7 +76,7 @@ namespace TestStepLib.Steps
                     }
                     count++;
                     sum += temp;
-                    IO.Query(":TIMEBASE:WINDOW:DELAY " + (DelayStart + DelayIncrement * i) + ";*OPC?");
+                    IO.Query(":TIMEBASE:WINDOW:DELAY " + (DelayStart + DelayIncrement * (i + 1)).ToString(CultureInfo.InvariantCulture) + ";*OPC?");
                 }
                      Eval.SetVar(BaseVariable+"_max", (double)max);
                      Eval.SetVar(BaseVariable+"_min", (double)min);
@@ -84,6 +85,10 @@ namespace TestStepLib.Steps
                      Eval.SetVar(BaseVariable+"_mean", (double)sum/(double)count);
 
                 bSuccess = true;
+            }
+            catch (Test.UserCancelledTestException e)
+            {
+                throw e;
             }
             catch (Exception e)
             {

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Windows.Forms;
 using AgtAppUtilClass;
 using System.Xml.Serialization;
@@ -50,7 +51,7 @@ namespace TestStepLib.Steps
 					CheckForCancel();
 					if(resp == null || resp == "")
 						throw new Exception("timeout issuing query: " + mq);
-					f = (float) (double.Parse(resp) * m);
+					f = (float) (double.Parse(resp, CultureInfo.InvariantCulture) * m);
 					if(f < min)
 						min=f;
 					if(f > max)
@@ -66,6 +67,10 @@ namespace TestStepLib.Steps
 				Eval.SetVar(repeatmeas.StatsVar, (double)f);
 				FireStatusChanged("Performing automated step (Done).","", mStatusInfo);
 				bQueryresult = true;
+			}
+			catch(Test.UserCancelledTestException e)
+			{
+				throw e;
 			}
 			catch(Exception ex)
 			{

@@ -36,7 +36,7 @@ namespace TestStepLib.Steps
         // overrides TestStep
         {
             Count++;
-            int repCount = (int)float.Parse(Eval.SubstituteVars(RepCount));
+            int repCount = Eval.StringToInt(RepCount);
             double percent = Count*1.0/repCount;
 
             if (percent >PercentComplete+.1)

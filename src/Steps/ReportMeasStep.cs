@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using AgtAppUtilClass;
 
 namespace TestStepLib.Steps
@@ -100,7 +101,7 @@ namespace TestStepLib.Steps
                         try
                         {
                             ReportResult.DoubleActualValue = Eval.Evaluate(ActualValue);
-                            ReportResult.ActualValue = ReportResult.DoubleActualValue.ToString();
+                            ReportResult.ActualValue = ReportResult.DoubleActualValue.ToString(CultureInfo.InvariantCulture);
                             ReportResult.PrecisionLevel = PrecisionLevel;
                             ReportResult.SummaryReference = SummaryReference;
                             ReportResult.AccumulateStatistics = SummaryReference?ComputeSummaryStats:false;

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Xml.Serialization;
 using Agilent.Infiniium.AppFW.Remote;
 
@@ -116,10 +117,10 @@ namespace TestStepLib.Steps
                             break;
                         case MaskRunUntilType.TIME:
                             rpntWfms = Eval.SubstituteVars(maskStep.Time);
-                            time = float.Parse(rpntWfms);
+                            time = float.Parse(rpntWfms, CultureInfo.InvariantCulture);
                             if (time > 0)
                             {
-                                IO.Output(string.Format(":MTES:RUMODE TIME, {0}", time));
+                                IO.Output(string.Format(CultureInfo.InvariantCulture, ":MTES:RUMODE TIME, {0}", time));
                             }
                             else
                             {
@@ -210,7 +211,7 @@ namespace TestStepLib.Steps
                     descPrefix += " -- ";
 
                 if(maskStep.ReportResults && ReportNumWaveforms)
-                    ReportFieldValue(descPrefix + " #Waveforms Tested", maskStep.NumWaveforms);
+                    ReportFieldValue(descPrefix + " #Waveforms Tested", IO.Query(":MTES:COUNT:WAVEFORMS?"));
 
                 if(maskStep.ReportResults)
                 {

@@ -51,14 +51,13 @@ namespace TestStepLib.Steps
                     // match the current language
                     String maxLegalMemString = String.Format("{0:0,0}", queriedDepth);
                     String requestedMemString = String.Format("{0:0,0}", depth);
+                    String msg = "Unable to set the required memory depth.  You have requested "
+                                + requestedMemString + " points, but the memory depth has been set to "
+                                + maxLegalMemString
+                                + " points.  This scope does not allow the requested memory depth in this configuration.";
 
                     if (prompt_error)
                     {
-                        String msg = "Unable to set the required memory depth.  You have requested "
-                                    + requestedMemString + " points, but the memory depth has been set to "
-                                    + maxLegalMemString
-                                    + " points.  This scope does not allow the requested memory depth in this configuration.";
-
                         String ifOkMsg = "  Press OK to continue with the test.  Press Cancel  to cancel this and any remaining tests.";
 
                         String finalMsg = msg + ifOkMsg;
@@ -70,15 +69,19 @@ namespace TestStepLib.Steps
                         {
                             throw new Test.UserCancelledTestException( this.Test, "All remaining tests have been cancelled");
                         }
-
-                        if (report_error)
-                            this.ReportFieldValue("Warning", msg);
                     }
+
+                    if (report_error)
+                        this.ReportFieldValue("Warning", msg);
                }
 
                // We have made it to this point, so the operation was sucessfull (including the next command)
 
                status = true;
+           }
+           catch (Test.UserCancelledTestException e)
+           {
+               throw e;
            }
            catch (Exception ex)
            {

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Xml.Serialization;
 using System.Windows.Forms;
 using AgtAppUtilClass;
@@ -321,7 +322,7 @@ namespace TestStepLib.Steps
       {
          if ((Input != null) && (Input != string.Empty))
          {
-            Output = double.Parse(Eval.SubstituteVars(Input));
+            Output = double.Parse(Eval.SubstituteVars(Input), CultureInfo.InvariantCulture);
          }
       }
       public void ReportFieldValue(string Field, string Value)

@@ -39,7 +39,7 @@ namespace TestStepLib.Steps
 							string  testValue = null;
 							if (TestValue != null)
 								testValue = Eval.SubstituteVars(TestValue);
-							string  defaultConfigValue = null;
+							string  defaultConfigValue = "";
 							if (DefaultConfigValue != null)
 								defaultConfigValue = Eval.SubstituteVars(DefaultConfigValue);
 

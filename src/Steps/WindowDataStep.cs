@@ -27,12 +27,12 @@ namespace TestStepLib.Steps
             bool result = false;
             try
             {
-                double ratio = 0;
+                double ratio = 1;
                 if (ScreenToFullRecordRatio != null)
                 {
                     ratio = double.Parse(Evaluator.SubstituteVars(ScreenToFullRecordRatio));
                 }
-                double heightRatio = 0;
+                double heightRatio = 1;
                 if (ScreenToFullHeightRatio != null)
                 {
                     heightRatio = double.Parse(Evaluator.SubstituteVars(ScreenToFullHeightRatio));
