@@ -67,7 +67,7 @@ namespace TestStepLib.Steps
                 }
                 else
                 {
-                    scope.Output(scpi + ":TEXT \"" + annText + "\"");
+                    scope.Output(scpi + ":TEXT \"" + annText.Replace("\"", "\"\"") + "\"");
                     scope.Output(scpi + ":GRID " + gridStatus);
                     scope.Output(scpi + ":XPOSition " + xpos.ToString(CultureInfo.InvariantCulture));
                     scope.Output(scpi + ":YPOSition " + ypos.ToString(CultureInfo.InvariantCulture));
