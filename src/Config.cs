@@ -144,7 +144,7 @@ namespace TestStepLib
 
         public void AddTestHistory(Test t)
         {
-            if (RecentTests.Count > MaxQueue)
+            if (RecentTests.Count >= MaxQueue)
                 RecentTests.Dequeue();
             RecentTests.Enqueue(new TestHistoryItem(t.Header.ID, t.Header.Name, DateTime.Now));
         }

@@ -110,7 +110,14 @@ namespace TestStepLib
                 string[] AssemblyNames = Directory.GetFiles(AppDir,"*.dll");
                 foreach(string s in AssemblyNames)
                 {
-                   A = Assembly.LoadFrom(s);
+                   try
+                   {
+                       A = Assembly.LoadFrom(s);
+                   }
+                   catch (BadImageFormatException)
+                   {
+                       continue;   // a native DLL, not an assembly
+                   }
                    if (A != null)
                    {
                        mLoadAssembly(A);
@@ -142,7 +149,7 @@ namespace TestStepLib
         {        
             string AppDir = Settings.GetInstance().AppDir;
             string exepath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
-            if (AppDir.Contains(exepath))
+            if (AppDir.Contains(exepath) && msCustomStepsAssembly != null)
             {
                 string ConfigFile = msCustomStepsAssembly.Location + ".config";
                 if (File.Exists(ConfigFile))

@@ -138,7 +138,7 @@ namespace TestStepLib
                 if(!string.IsNullOrEmpty(externallyCorrectedValue))
                     NewValue = externallyCorrectedValue;
 
-                PublishValue(NewValue, true);
+                PublishValue(NewValue, false);
                 mGetSelectionFromSettings();                
                 OnComboChanged();
             }
@@ -165,7 +165,7 @@ namespace TestStepLib
             }
             this.GetCombo().SelectedItem = defaultChoice;
             
-            if (this.CanEdit)
+            if (this.CanEdit && defaultChoice != null)
                 this.GetCombo().Text = defaultChoice.Name;           
 
             PublishValue(false);            
@@ -452,7 +452,7 @@ namespace TestStepLib
                     }
                     catch (FormatException)
                     {
-                        throw new Exception("\"" + this.GetCombo().Text + "\" is an invalid numerical expression -- Please enter a valid number");
+                        throw new Exception("\"" + value + "\" is an invalid numerical expression -- Please enter a valid number");
                     }
                 }
                 if ((ValidationRegEx != null) && (ValidationRegEx != ""))
@@ -587,7 +587,8 @@ namespace TestStepLib
         private void OnComboSelectedValueChanged(object sender, EventArgs e)
         {
             OnComboTextChanged(sender, e);
-            PublishValue(true);
+            if (!mInSetValue)   // SetValue publishes its value itself
+                PublishValue(true);
             mComboTextChanged = false;
         }
 

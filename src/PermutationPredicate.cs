@@ -53,7 +53,8 @@ namespace TestStepLib
 				{
 					s += term + sOp;
 				}
-				s = s.Substring(0,s.LastIndexOf(sOp));
+				if(s.Length > 0)
+					s = s.Substring(0,s.LastIndexOf(sOp));
 				return s;
 			}
 
@@ -77,7 +78,7 @@ namespace TestStepLib
 				foreach(PermutationTerm pt in Terms)
 					ec += pt;
 				
-				return (Operator + ec).GetHashCode();
+				return (Operator.ToLower() + ec).GetHashCode();
 			}
 
 			private static bool mCompareMembers(PermutationPredicate left, PermutationPredicate right)

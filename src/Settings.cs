@@ -258,7 +258,7 @@ namespace TestStepLib
 			// note that it's not perfect: if user provides crlf, we'll output 2 crlf's. But this was easy:
 			NewVal = NewVal.Replace("\r\r", "\r");  // oops, double 0d char can happen when first replace happens twice.
 
-            string oldVal = null;
+            string oldVal = (string)SettingTable[SettingName];
             bool success = true;
 
 			if (oldVal != NewVal && this.SettingChanging != null && !force)

@@ -2,6 +2,7 @@ using System;
 using System.CodeDom.Compiler;
 using System.Collections.Generic;
 using System.IO;
+using System.Reflection;
 using System.Windows.Forms;
 using Microsoft.CSharp;
 using TestStepLib;
@@ -45,6 +46,7 @@ namespace S6App
             Path.Combine(configDir, "app", "S6Plugin.dll"));
          CompilerResults built = new CSharpCodeProvider().CompileAssemblyFromSource(options, PLUGIN);
          Assert.Empty(built.Errors);
+         File.WriteAllBytes(Path.Combine(configDir, "app", "native.dll"), new byte[] { 0x4D, 0x5A, 0, 0 });   // a native DLL beside the plug-in
 
          ComplianceReporter reporter = Program.Run(configDir, TestDirs.NewDeviceDir(), new List<int>());
 
@@ -76,6 +78,30 @@ namespace S6App
          {
             AppDebug.SetDebug(false);
             settings.SetSetting(Settings.TEST_CONFIG_DIR_SETTING, oldConfigDir);
+         }
+      }
+
+      [Fact]
+      public void RemoteInterfaceWithoutAnApplicationPluginUnderTheProgramFolderIsLeftAlone()
+      {
+         Settings settings = Settings.GetInstance();
+         string oldConfigDir = settings.GetTestConfigDir();
+         string configDir = Path.Combine(Path.GetDirectoryName(typeof(CustomTypes).Assembly.Location), "S6Config" + Guid.NewGuid().ToString("N"));
+         Directory.CreateDirectory(Path.Combine(configDir, "app"));
+         settings.SetSetting(Settings.TEST_CONFIG_DIR_SETTING, configDir);
+         // as in a program that has loaded no application plug-in yet
+         typeof(CustomTypes).GetField("msCustomStepsAssembly", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+         try
+         {
+            CustomTypes.LoadSatelliteAssemblies();
+            CustomTypes.ConfigureAppRemoteInterface();
+
+            Assert.Null(CustomTypes.CustomStepsAssembly);
+         }
+         finally
+         {
+            settings.SetSetting(Settings.TEST_CONFIG_DIR_SETTING, oldConfigDir);
+            Directory.Delete(configDir, true);
          }
       }
    }

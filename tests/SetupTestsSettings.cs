@@ -201,8 +201,8 @@ namespace TestStepLib.Tests
                test.Header.Name = "T" + id;
                Config.GetInstance().AddTestHistory(test);
             }
-            Assert.Equal(3, Config.RecentTests.Count);
-            Assert.Contains("ID: 3, Name: T3", Config.RecentTests.Peek().ToString());
+            Assert.Equal(2, Config.RecentTests.Count);
+            Assert.Contains("ID: 4, Name: T4", Config.RecentTests.Peek().ToString());
          }
          finally
          {

@@ -71,6 +71,14 @@ namespace TestStepLib.Tests
 
          Assert.Contains("6 Gb/s", mItems(rate));
          Assert.Equal("6", Config.GetInstance().GetVariable("S6Rate" + n));
+
+         // no choice is the default: the default empties the typed text
+         UserConfigs none = mLoad(RATE, out n);
+         Config.GetInstance().SetVariable("S6Gen" + n, "2");
+         none.SetEvaluator(new Evaluator());
+         none.GetConfig("S6Rate" + n).SetValue("4");
+         none.GetConfig("S6Rate" + n).DefaultCtrl();
+         Assert.Equal("", Config.GetInstance().GetVariable("S6Rate" + n));
       }
 
       [Fact]

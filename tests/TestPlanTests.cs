@@ -212,6 +212,13 @@ namespace TestStepLib.Tests
          Assert.Contains("Only these test plans defined:\r\n\tOther", TestPlanMgr.I.GetCurrentStatus());
          TestPlanMgr.I.RemoveAllTestPlans();
          Assert.Equal("No test plans defined.\r\n", TestPlanMgr.I.GetCurrentStatus());
+
+         // a new project drops the plans of tests not available now too
+         TestPlanMgr.I.CreateTestPlan(BothSpeeds(), 900);
+         TestPlanMgr.I.AvailableTestIds = new List<int> { 905 };
+         TestPlanMgr.I.New();
+         TestPlanMgr.I.AvailableTestIds = new List<int> { 900, 905 };
+         Assert.Empty(TestPlanMgr.I.GetTestPlan(900));
       }
 
       [Fact]

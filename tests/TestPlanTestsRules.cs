@@ -61,6 +61,7 @@ namespace TestStepLib.Tests
          TestPlan.TestPlan plan = mPlan(exclusions, out rejected);
 
          Assert.Equal("Lanes=2\r\nSpeed=8G AND Lanes=1\r\n", rejected.ToString());
+         Assert.Equal(string.Empty, new PermutationPredicate().ToString());
          Assert.True(plan.IsCurrentPermuationValid(mPermutation(mTerm("Speed", "5G"), mTerm("Lanes", "1"))));
          Assert.False(plan.IsCurrentPermuationValid(mPermutation(mTerm("Speed", "5G"), mTerm("Lanes", "2"))));
          // 8G is allowed alone, but every 8G permutation is excluded: its branch is pruned

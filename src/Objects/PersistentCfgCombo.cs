@@ -346,12 +346,12 @@ namespace TestStepLib.Objects
 			{
 				if( mContains( Text ) ) return;
 
-
+				FileStream fs = null;
 				try
 				{
 					mValues.Add( Text );
 
-					FileStream fs = new FileStream( ChoiceFile, FileMode.Append );
+					fs = new FileStream( ChoiceFile, FileMode.Append );
 					StreamWriter sw = new StreamWriter( fs );
 
 					sw.WriteLine( this.Text );
@@ -364,6 +364,10 @@ namespace TestStepLib.Objects
 				catch( Exception e )
 				{
 					throw ( new Exception( "Could not save the value: " + Text + " in the control: " + Name, e ));
+				}
+				finally
+				{
+					if( fs != null ) fs.Close();
 				}
 			}
 			else
@@ -395,25 +399,32 @@ namespace TestStepLib.Objects
 
 			IEnumerator ii = mValues.GetEnumerator();
 			FileStream fs = new FileStream( ChoiceFile, FileMode.Create );
-			StreamWriter sw = new StreamWriter( fs );
-
-			while( ii.MoveNext() )
+			try
 			{
-				string v = (string) ii.Current;
-				if( v != null ) sw.WriteLine( v );
+				StreamWriter sw = new StreamWriter( fs );
+
+				while( ii.MoveNext() )
+				{
+					string v = (string) ii.Current;
+					if( v != null ) sw.WriteLine( v );
+				}
+				sw.Close();
 			}
-			sw.Close();
-			fs.Close();
+			finally
+			{
+				fs.Close();
+			}
 		}
 
 		private void Reload()
 		{
+			FileStream fs = null;
 			try
 			{
 				// If we are in the designer, bail
 				if( DesignMode ) return; 
 
-				FileStream fs = new FileStream( ChoiceFile, FileMode.Open, FileAccess.ReadWrite );
+				fs = new FileStream( ChoiceFile, FileMode.Open, FileAccess.Read );
 				// Reset the list when we reload.
 				mValues = new ArrayList();
 				StreamReader sr = new StreamReader( fs );
@@ -431,8 +442,13 @@ namespace TestStepLib.Objects
 			catch( FileNotFoundException )
 			{
 			}
-			catch( Exception )
+			catch( Exception e )
 			{
+				UserMsg.Tell( "Could not read the saved choices from " + ChoiceFile + ": " + e.Message, UserMsg.EMsgType.Error );
+			}
+			finally
+			{
+				if( fs != null ) fs.Close();
 			}
 		}
 

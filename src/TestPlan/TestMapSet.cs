@@ -125,7 +125,7 @@ namespace TestStepLib.TestPlan
                     }
                     catch (FormatException)
                     {
-                        return false;
+                        continue;
                     }
                 }
                 else if (mapValue.EmbeddedMapVariable != null)
@@ -136,7 +136,7 @@ namespace TestStepLib.TestPlan
                 }
                 else
                 {
-                    return false;
+                    continue;
                 }
 
             }
@@ -155,6 +155,7 @@ namespace TestStepLib.TestPlan
                     }
                     catch (FormatException)
                     {
+                        throw;
                     }
                 }
 

@@ -478,10 +478,10 @@ namespace TestStepLib.TestPlan
                     return false;
                 }
                 mSelectedTestPlanSettings.Clear();
+                mCurrentPermutationNum = 0;
                 foreach (PermutationTerm term in mSetUpGui.SelectedTestPlanSettings)
                 {
                     mSelectedTestPlanSettings.Add((term.Variable), (term.Value ));
-                    mCurrentPermutationNum = 0;
                 }
                 mSelectedTestPlanSettings.OnStartingRun();
             }
@@ -772,9 +772,9 @@ namespace TestStepLib.TestPlan
                 mSerializing = true;
 
                 serializer.Serialize(tw, this);
-                mSerializing = false;
             }
             finally {
+                mSerializing = false;
                 tw.Close();
             }
         
@@ -869,6 +869,7 @@ namespace TestStepLib.TestPlan
         public void New()
         {
             mAvailableTestPlans.Clear();
+            mUnAvailableTestPlans.Clear();
         }
 
         public void ReplacingCustomDeviceDescription()
