@@ -315,7 +315,7 @@ namespace TestStepLib.Steps
       {
          if ((Input != null) && (Input != string.Empty))
          {
-            Output = (int)double.Parse(Eval.SubstituteVars(Input));
+            Output = (int)double.Parse(Eval.SubstituteVars(Input), CultureInfo.InvariantCulture);
          }
       }
       protected void TranslateParam(string Input, ref double Output)
