@@ -285,7 +285,7 @@ namespace TestStepLib
             Config c = Config.GetInstance();
             Choice sel = mDefaultChoice;
             string setting = null;
-            bool valHidden = false;
+            bool valFound = false;
 
             // First try to find the value of this variable in option collection
             if ((setting = c.GetVariable(this.VariableName)) != null)
@@ -293,12 +293,12 @@ namespace TestStepLib
                 foreach (Choice aChoice in Choices)
                     if (aChoice.Value == setting)
                     {
-                        valHidden = true;
+                        valFound = true;
                         sel = aChoice;
                         break;
                     }
             }
-            if (this.CanEdit && mDefaultChoice != null && !valHidden && setting != null && setting != "")
+            if (this.CanEdit && mDefaultChoice != null && !valFound && setting != null && setting != "")
                 this.GetCombo().Text = setting;
             else
                 this.GetCombo().SelectedItem = sel;

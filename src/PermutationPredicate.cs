@@ -74,11 +74,11 @@ namespace TestStepLib
 
 			public override int GetHashCode()
 			{
-				string ec = string.Empty;
+				string termsText = string.Empty;
 				foreach(PermutationTerm pt in Terms)
-					ec += pt;
+					termsText += pt;
 				
-				return (Operator.ToLower() + ec).GetHashCode();
+				return (Operator.ToLower() + termsText).GetHashCode();
 			}
 
 			private static bool mCompareMembers(PermutationPredicate left, PermutationPredicate right)

@@ -21,20 +21,20 @@ namespace TestStepLib.Steps
             bool retVal = false;
             try
             {
-                string sActualDescriptorLoc = "", sValue = "", sColumnDelimiter = "";
+                string sActualDescriptorLoc = "", sValue = "", sColumnDelimiterLoc = "";
 
                 TranslateParam(ActualDescriptor, ref sActualDescriptorLoc); //allow lvar usage
                 TranslateParam(Value, ref sValue); //allow lvar usage
-                TranslateParam(ColumnDelimiter, ref sColumnDelimiter); //allow lvar usage
+                TranslateParam(ColumnDelimiter, ref sColumnDelimiterLoc); //allow lvar usage
 
-                if (sColumnDelimiter.Length != 1)
-                    throw new Exception("Invalid Delimiter: " + sColumnDelimiter);
+                if (sColumnDelimiterLoc.Length != 1)
+                    throw new Exception("Invalid Delimiter: " + sColumnDelimiterLoc);
 
                 switch (Operation)
                 {
                     case OpType.INITIALIZE_HEADER:
                         sActualDescriptor = sActualDescriptorLoc;
-                        TestStepLib.Steps.AccumulateResultTableStep.sColumnDelimiter = sColumnDelimiter;
+                        sColumnDelimiter = sColumnDelimiterLoc;
                         sResults = sValue + "\n"; //append newline to header
                         break;
                     case OpType.ADD_ROW:
@@ -48,7 +48,7 @@ namespace TestStepLib.Steps
                             cs.ActualDescriptor = sActualDescriptor;
                             cs.code = true;
                             string ret = "";
-                            char[] spliton = {TestStepLib.Steps.AccumulateResultTableStep.sColumnDelimiter[0]};
+                            char[] spliton = {sColumnDelimiter[0]};
                             char[] splitlines = {'\n'}; //split on newlines
                             string[] lines = sResults.Split(splitlines);
                             int[] maxColWidths = new int[MAX_COLS]; // Can't be more than constant MAX_COLS columns

@@ -283,9 +283,9 @@ namespace TestStepLib.Steps
 		{
 			get
 			{
-				int dummy=0;
-				TranslateParam(DecimalPoints, ref dummy);
-				return dummy;
+				int decimalPoints=0;
+				TranslateParam(DecimalPoints, ref decimalPoints);
+				return decimalPoints;
 			}
 		}
 

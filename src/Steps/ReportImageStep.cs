@@ -19,11 +19,11 @@ namespace TestStepLib.Steps
       public override bool ImplementPerformStep()
       {
           bool successful = false;
-          bool mSummaryRefVal = false;
-          TranslateParam(mSummaryRef, ref mSummaryRefVal);
+          bool summaryRef = false;
+          TranslateParam(mSummaryRef, ref summaryRef);
           try
           {
-              ReportImageFile(Eval.SubstituteVars(Filename), Eval.SubstituteVars(Caption), true, DeleteOriginal, mSummaryRefVal);
+              ReportImageFile(Eval.SubstituteVars(Filename), Eval.SubstituteVars(Caption), true, DeleteOriginal, summaryRef);
               successful = true;
           }
           catch (Test.UserCancelledTestException e)

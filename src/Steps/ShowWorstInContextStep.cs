@@ -42,7 +42,7 @@ namespace TestStepLib.Steps
                 {
                     scopeIO.Timeout = TimeoutMs;
                 }
-                string ZoomType2 = (ZoomType == eZoomType.ZOOM_TO_MAX) ? "MAX" : "MIN";
+                string zoom = (ZoomType == eZoomType.ZOOM_TO_MAX) ? "MAX" : "MIN";
                 AnalysisFunctions.IO = (AgtAppUtilClass.Sicl)scopeIO;
                 bool useUIInContext = false;
                 double locUI = 0.0;
@@ -55,11 +55,11 @@ namespace TestStepLib.Steps
                 TranslateParam(NumUIInContext, ref locAroundUI);
                 if (useUIInContext)
                 {
-                    AnalysisFunctions.ShowWorstInContext(ZoomType2, locUI, locAroundUI);
+                    AnalysisFunctions.ShowWorstInContext(zoom, locUI, locAroundUI);
                 }
                 else
                 {
-                    AnalysisFunctions.ShowWorstInContext(ZoomType2);
+                    AnalysisFunctions.ShowWorstInContext(zoom);
                 }
                 scopeIO.ClearErrorQueue();
                 successful = true;

@@ -30,9 +30,9 @@ namespace TestStepLib.Steps
 							string varName = null;
 							if (ConfigName != null)
 								varName = Eval.SubstituteVars(ConfigName);
-							string  stepName = null;
+							string  responseConfig = null;
 							if (ResponseConfig != null)
-								stepName = Eval.SubstituteVars(ResponseConfig);
+								responseConfig = Eval.SubstituteVars(ResponseConfig);
 							string  newResponse = null;
 							if (DefaultResponse != null)
 								newResponse = Eval.SubstituteVars(DefaultResponse);
@@ -65,12 +65,12 @@ namespace TestStepLib.Steps
 								DialogResult result = UserMsg.Ask(null, prompt, title, MessageBoxButtons.YesNo,
 									MessageBoxDefaultButton.Button1);
 								if (result == DialogResult.Yes)
-									Config.GetInstance().SetVariable(stepName, "yes");
+									Config.GetInstance().SetVariable(responseConfig, "yes");
 								else
-									Config.GetInstance().SetVariable(stepName, "no");
+									Config.GetInstance().SetVariable(responseConfig, "no");
 							}
 							else
-								Config.GetInstance().SetVariable(stepName, newResponse);
+								Config.GetInstance().SetVariable(responseConfig, newResponse);
 							return true;
 			}
 

@@ -27,10 +27,10 @@ namespace TestStepLib.TestPlan
 				Add(pp);
 			}
 		}
-		public PermutationPredicateContainer(IEnumerable<PermutationPredicate> vars)
+		public PermutationPredicateContainer(IEnumerable<PermutationPredicate> predicates)
 		{
-			if (vars == null) return;
-			foreach (PermutationPredicate pp in vars)
+			if (predicates == null) return;
+			foreach (PermutationPredicate pp in predicates)
 			{
 				Add(pp);
 			}

@@ -16,11 +16,11 @@ namespace TestStepLib.TestPlan
             mExclusionPredicates = right.ExclusionPredicates.Clone();
         }
 
-        public TestInfo(int testId, string testName, PermutationPredicateContainer exclusionVars)
+        public TestInfo(int testId, string testName, PermutationPredicateContainer exclusionPredicates)
         {
             mTestId = testId;
             mTestName = testName;
-            mExclusionPredicates = exclusionVars;
+            mExclusionPredicates = exclusionPredicates;
         }
 
         public int TestId
