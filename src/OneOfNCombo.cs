@@ -100,7 +100,7 @@ namespace TestStepLib
             {
                 // Must be one of the choices 
                 bool found = false;
-                foreach (Choice c in ((ComboBox)GetCombo()).Items)
+                foreach (Choice c in GetCombo().Items)
                 {
                     if (c.Value == Value)
                         found = true;
@@ -346,7 +346,7 @@ namespace TestStepLib
         /// <returns>a string containing the name associated for the value</returns>
         public String GetComboValue(string text)
         {
-            ComboBox aCombo = (ComboBox)GetCombo();
+            ComboBox aCombo = GetCombo();
 
             string value = text;
             // Search through the options to find the choice that matches 
@@ -368,7 +368,7 @@ namespace TestStepLib
         /// <returns>a string containing the name associated for the value</returns>
         public String GetComboText(string Value)
         {
-            ComboBox aCombo = (ComboBox)GetCombo();
+            ComboBox aCombo = GetCombo();
 
             string text = Value;
             // Search through the options to find the choice that matches 

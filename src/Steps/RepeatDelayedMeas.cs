@@ -78,11 +78,11 @@ namespace TestStepLib.Steps
                     sum += temp;
                     IO.Query(":TIMEBASE:WINDOW:DELAY " + (DelayStart + DelayIncrement * (i + 1)).ToString(CultureInfo.InvariantCulture) + ";*OPC?");
                 }
-                     Eval.SetVar(BaseVariable+"_max", (double)max);
-                     Eval.SetVar(BaseVariable+"_min", (double)min);
+                     Eval.SetVar(BaseVariable+"_max", max);
+                     Eval.SetVar(BaseVariable+"_min", min);
                      Eval.SetVar(BaseVariable+"_count", (double)count);
-                     Eval.SetVar(BaseVariable+"_sum", (double)sum);
-                     Eval.SetVar(BaseVariable+"_mean", (double)sum/(double)count);
+                     Eval.SetVar(BaseVariable+"_sum", sum);
+                     Eval.SetVar(BaseVariable+"_mean", sum/(double)count);
 
                 bSuccess = true;
             }

@@ -43,7 +43,7 @@ namespace TestStepLib.Steps
                     scopeIO.Timeout = TimeoutMs;
                 }
                 string zoom = (ZoomType == eZoomType.ZOOM_TO_MAX) ? "MAX" : "MIN";
-                AnalysisFunctions.IO = (AgtAppUtilClass.Sicl)scopeIO;
+                AnalysisFunctions.IO = scopeIO;
                 bool useUIInContext = false;
                 double locUI = 0.0;
                 TranslateParam(UI, ref locUI);

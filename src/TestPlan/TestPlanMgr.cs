@@ -481,7 +481,7 @@ namespace TestStepLib.TestPlan
                 mCurrentPermutationNum = 0;
                 foreach (PermutationTerm term in mSetUpGui.SelectedTestPlanSettings)
                 {
-                    mSelectedTestPlanSettings.Add((term.Variable), (term.Value ));
+                    mSelectedTestPlanSettings.Add(term.Variable, term.Value);
                 }
                 mSelectedTestPlanSettings.OnStartingRun();
             }
