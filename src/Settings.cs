@@ -349,8 +349,7 @@ namespace TestStepLib
 
         public string GetScopeAddress()
         {
-            string LazorIP = GetSetting("ScopeAddress");
-            return LazorIP;
+            return GetSetting("ScopeAddress");
         }
 
 		public string GetReportFile()
@@ -536,8 +535,7 @@ namespace TestStepLib
 		{
 			if (setting == "RTFrameVersion")
 			{
-				int rtFrameVersion = IOManager.I.Scope.FrameVersion;
-				return rtFrameVersion.ToString();
+				return IOManager.I.Scope.FrameVersion.ToString();
 			}
 			else if (setting == "MaxMemForFunctions")
 			{
@@ -545,13 +543,11 @@ namespace TestStepLib
 			}
 			else if (setting == "RTFrameVersion_Legacy")
 			{
-				int v = 0;
-				return v.ToString();
+				return "0";
 			}
 			else if (setting == "RTFrameVersion_TRex")
 			{
-				int v = 1;
-				return v.ToString();
+				return "1";
 			}
 			else
 				return string.Empty;

@@ -70,8 +70,7 @@ namespace TestStepLib
 
         string UrlEncode(string url)
         {
-            string ret = url;
-            return ret;
+            return url;
         }
 
         private void mInUiNavigateTo(string url)
