@@ -465,13 +465,13 @@ namespace TestStepLib
 
 
                 // fix up report.dat
-                string reportFile = Path.Combine(Settings.GetInstance().ReportDir,"report.dat");
+                string reportFile = Path.Combine(Settings.GetInstance().ReportDir,ComplianceReporter.REPORT_FILENAME);
                 StreamReader reader = new StreamReader(reportFile);
                 string contents = reader.ReadToEnd();
 				reader.Close();
 
                 StreamWriter writer = new StreamWriter(reportFile);
-                writer.Write(contents.Replace(FORMAT0_FILE_PREFIX, "report_files" + Path.DirectorySeparatorChar));
+                writer.Write(contents.Replace(FORMAT0_FILE_PREFIX, Settings.REPORT_FILES_DIR + Path.DirectorySeparatorChar));
                 writer.Close();
 
                 return true;

@@ -618,7 +618,7 @@ namespace TestStepLib
             return;
 
          string DataDir = Settings.GetInstance().ReportDir + Path.DirectorySeparatorChar;
-         string FilesDir = "report_files";
+         string FilesDir = Settings.REPORT_FILES_DIR;
          string fulldir = DataDir + FilesDir;
 
          Thread.Sleep(500);

@@ -459,17 +459,17 @@ namespace TestStepLib
 		#region Dir struct stuff (move somewhere)
 		public string AppDir
 		{
-			get { return Path.Combine(this.GetTestConfigDir(), "app"); }
+			get { return Path.Combine(this.GetTestConfigDir(), APP_SUBDIR); }
 		}
 
 		public string CmdDir
 		{
-			get { return Path.Combine(this.AppDir, "cmd"); }
+			get { return Path.Combine(this.AppDir, CMD_SUBDIR); }
 		}
 
 		public string ConfigDir
 		{
-			get { return Path.Combine(this.AppDir, "config"); }
+			get { return Path.Combine(this.AppDir, CONFIG_SUBDIR); }
 		}
         
 		#endregion

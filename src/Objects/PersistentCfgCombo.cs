@@ -546,7 +546,7 @@ namespace TestStepLib.Objects
 		protected override bool ProcessCmdKey(ref System.Windows.Forms.Message msg, Keys keyData){
 			
 
-			if (msg.WParam.ToInt32() == 13){
+			if (msg.WParam.ToInt32() == (int)Keys.Enter){
 				if( mValueChanged )
 				{
 					mProcessNewValue();

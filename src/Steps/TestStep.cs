@@ -578,7 +578,7 @@ namespace TestStepLib.Steps
            }
        } 
        //must set image file to be relative path for Infiniium ate report html file :
-       cs.Imagefile = System.IO.Path.Combine("report_files", System.IO.Path.GetFileName(DecoratedImageFile));
+       cs.Imagefile = System.IO.Path.Combine(Settings.REPORT_FILES_DIR, System.IO.Path.GetFileName(DecoratedImageFile));
        AteFileManager.Instance.RegisterFileForDeletion(this.Test, DecoratedImageFile);
        AteFileManager.Instance.RegisterFileForDeletion(this.Test, DecoratedImageFile);
        FireNewResult(this, new TestStep.ReportResultArgs(mTest, cs, true));
