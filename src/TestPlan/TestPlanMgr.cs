@@ -1263,7 +1263,8 @@ namespace TestStepLib.TestPlan
 
         #endregion
 
-        #region mFormat, 169, 414, 649
+        #region Private Fields
+        #pragma warning disable 169, 414, 649
         
         private enum TestStates
         {
