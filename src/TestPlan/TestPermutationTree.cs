@@ -142,8 +142,7 @@ namespace TestStepLib.TestPlan
                 return string.Empty;
             }
 
-            string remainingPermutationsMap = mRecursiveGetRemainingPermutationsMap(settingsRequiredForCompletion, mTrunk, 1);
-            return remainingPermutationsMap;
+            return mRecursiveGetRemainingPermutationsMap(settingsRequiredForCompletion, mTrunk, 1);
         }
 
         /// <summary>
