@@ -339,8 +339,8 @@ namespace TestStepLib
          try
          {
             // prime the data format switching engine
-            DataFormatConverter cc = new DataFormatConverter(this);
-            cc.BringDataFormatUpToDate(applicationName, reportfile);
+            DataFormatConverter converter = new DataFormatConverter(this);
+            converter.BringDataFormatUpToDate(applicationName, reportfile);
          }
          catch (Exception e)
          {
@@ -417,22 +417,22 @@ namespace TestStepLib
 
       public bool PruneTestPrereqs(int TestToRun, List<int> Prereqs)
       {
-         bool b = false;
+         bool pruned = false;
          foreach (ReportedTest result in ReportedTests)
          {
             int id = result.TestDescription.TestID;
             if (Prereqs.Contains(id))
             {
                // see if the test specifies that it always needs to be RUN
-               Test tt = mTestList.GetTest(id);
-               if (tt != null && !tt.NeedsRetest)
+               Test test = mTestList.GetTest(id);
+               if (test != null && !test.NeedsRetest)
                {
                   Prereqs.Remove(id);
-                  b = true;
+                  pruned = true;
                }
             }
          }
-         return b;
+         return pruned;
       }
 
       private void mCreateReportDirectory(string dir)
@@ -1296,9 +1296,9 @@ namespace TestStepLib
             }
          }
 
-         foreach (ReportedTest resultsToRemove in ResultsToRemove)
+         foreach (ReportedTest resultToRemove in ResultsToRemove)
          {
-            ReportedTests.Remove(resultsToRemove);
+            ReportedTests.Remove(resultToRemove);
          }
       }
 
