@@ -333,7 +333,7 @@ namespace TestStepLib
             {
                 e.Cancel = true;
                 GetCombo().Select(0, GetCombo().Text.Length);
-                AgtAppUtilClass.Utils.Beep(0x1f4, 500);
+                AgtAppUtilClass.Utils.Beep(500, 500);
                 mErrorProvider.SetError(GetCombo(), ex.Message);
                 mComboTextChanged = false;
             }
