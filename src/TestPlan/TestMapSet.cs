@@ -134,10 +134,6 @@ namespace TestStepLib.TestPlan
                     if (wasFound)
                         return true;
                 }
-                else
-                {
-                    continue;
-                }
 
             }
             return false;
@@ -148,15 +144,8 @@ namespace TestStepLib.TestPlan
             {
                 if (mapValue.ChildTestId != null)
                 {
-                    try
-                    {
-                        int childID = Int32.Parse(mapValue.ChildTestId);
-                        result.Add(childID);
-                    }
-                    catch (FormatException)
-                    {
-                        throw;
-                    }
+                    int childID = Int32.Parse(mapValue.ChildTestId);
+                    result.Add(childID);
                 }
 
                 if (mapValue.EmbeddedMapVariable != null)
